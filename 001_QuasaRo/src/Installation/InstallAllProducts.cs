@@ -1,0 +1,214 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using QuasaRo.Check;
+using QuasaRo.Containers;
+using QuasaRo.Global;
+using QuasaRo.MiscOps;
+using System.IO;
+using System.Xml.Linq;
+using System.Windows;
+
+namespace QuasaRo.Installation
+{
+    /// <summary>
+    /// Runs the install steps for one product in a fixed order: back up, create roots, extract
+    /// resources, clear old registry entries, unzip, create shortcuts, then write new registry
+    /// entries.
+    /// </summary>
+    public static class InstallAllProducts
+    {
+
+        /// <summary>
+        /// This method installs the product
+        /// </summary>
+        /// <param name="prdcn">Product to be installed</param>
+        /// <returns> Returns if the product was installed </returns>
+        public static bool InstallProducts(ProductContainers prdcn, String temploc, ref Dictionary<String, String> updatestatus, Boolean install = true)
+        {
+            bool retValue = true; // Set the default return value.
+
+            #region Back up existing files.
+
+            // The backup runs before the ToBeInstalled check, so it happens even for products that
+            // are then rejected.
+            Backup.BackUpFolders(prdcn, ref updatestatus);
+
+            GlobalProperties.CurrentStep++;
+
+            #endregion
+
+            // A product not marked for install logs a key failure and returns false, even when
+            // install is false.
+            if (prdcn.ToBeInstalled)
+            {
+                OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logBackUpDirFor").ToString(), prdcn.PrdName));
+
+                // With install false, only the backup runs and the method returns true for a
+                // product marked for install.
+                if (install)
+                {
+                    OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logRootDirFor").ToString(), prdcn.PrdName));
+
+                    #region Create and get Roots
+                    // Create the root directories for this product.
+                    if (!DirectoryOps.CreateRootDirectories(prdcn, ref updatestatus))
+                    {
+                        OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logNotRootDirFor").ToString(), prdcn.PrdName));
+                        return false;
+                    }
+                    #endregion
+
+                    OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logXtractResFor").ToString(), prdcn.PrdName));
+                    // Perform the next operation if the current operation was successful
+                    if (!Xtraction.ExtractResourcesForProduct(prdcn.PrdName, temploc, ref updatestatus))
+                    {
+                        // The step counter is advanced here only on extraction failure; on success
+                        // it is advanced inside the unzip call.
+                        GlobalProperties.CurrentStep++;
+                        OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logNotXtractResFor").ToString(), prdcn.PrdName));
+                        return false;
+                    }
+
+                    #region Remvoe Registry
+                    //Remove the existing installer registry
+                    RegistryOps.RemoveProductRegistry(prdcn, ref updatestatus);
+                    // Old registry entries are removed before unzipping, so a failed unzip leaves
+                    // the product with no registry entries at all.
+                    RegistryOps.RemoveUninstallRegistry(prdcn);
+                    #endregion
+
+                    #region Unzipping
+
+                    /// Get the insallation zips and try unzipping each one for this product
+                    GetZipsToUnzip(prdcn, temploc, false);
+
+                    // Perform the next operation if the current operation was successful
+                    OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logUnzipFileFor").ToString(), prdcn.PrdName));
+                    // The bundled 7za.exe is expected in the same temp folder the archives were
+                    // extracted to.
+                    if (!UnZip.UnZipFiles(prdcn, ref updatestatus, Path.Combine(temploc, "7za.exe")))
+                    {
+                        OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logNotUnzipFileFor").ToString(), prdcn.PrdName));
+                        return false;
+                    }
+
+                    #endregion
+
+
+
+                    #region Shortcuts
+                    // Create the shortcut to the product if windows product
+                    string shortcutIconPath = Path.Combine(Check.Misc.GetCommonFilesPath(), "VelteNor Icons");
+                    // Shortcuts are the last step that can abort the install; registry creation
+                    // after it is not checked.
+                    if (!ShortCutOps.CreateShortCuts(prdcn, shortcutIconPath, ref updatestatus))
+                    {
+                        OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logNotCreateShrtctFor").ToString(), prdcn.PrdName));
+                        return false;
+                    }
+
+                    #endregion
+
+                    #region Registry
+
+                    // Create the registry to the product
+                    RegistryOps.CreateProductRegistry(prdcn, ref updatestatus);
+
+                    // Create the uninstall registry for the product
+                    RegistryOps.CreateUninstallRegistry(prdcn);
+ 
+                    #endregion
+
+
+
+                }
+
+            }
+            else
+            {
+                OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logBackUpDirFor").ToString(), prdcn.PrdName) + SafeOps.GetDictionaryValues("logKeyFailure").ToString());
+                return false;
+
+            }
+
+            // retValue is never changed, so reaching here always returns true.
+            return retValue;
+        }
+
+
+
+        /// <summary>
+        /// This method gets the location to unzip for all the zip files
+        /// </summary>
+        /// <param name="prd">Product to be installed</param>
+        /// <param name="extractDirectory">The directory that holds the zip files</param>
+        private static void GetZipsToUnzip(ProductContainers prd, string extractDirectory, Boolean win = true)
+        {
+            // Builds the product's zip list from its extract nodes in the product XML and stores
+            // it on the product.
+            GlobalProperties.UpdateMessenger(prd, SafeOps.GetDictionaryValues("umListingResources").ToString());
+
+            InstallMessage.InstallLog += Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogGettingResources").ToString(), prd.PrdName);
+
+            List<ZipContainer> zipContainers = new List<ZipContainer>();
+
+            VSVersions vsVersion = new VSVersions();
+
+            // Get the product
+            XElement prdNode = XmlOps.GetProductNode(prd.PrdName);
+            // A product with no extract nodes keeps whatever ZipContainers it already had, which
+            // may be null.
+            if (prdNode.Descendants("extract") != null && prdNode.Descendants("extract").Count() > 0)
+            {
+                foreach (XElement xem in prdNode.Descendants("extract"))
+                {
+                    // Get the zip file
+                    if (xem.Attribute("value") != null)
+                    {
+                        String zpFile = "";
+                        // get the XPath of the location
+                        String zpDirXPath = "";
+
+                        // With win false the value is read as a URI and only its file name is
+                        // kept, so the archive must sit directly in extractDirectory.
+                        if (win)
+                        {
+                            zpFile = xem.Attribute("value").Value;
+                        }
+                        else
+                        {
+                            Uri zpUri = new Uri(xem.Attribute("value").Value);
+                            zpFile = Path.GetFileName(zpUri.LocalPath);
+                        }
+
+                        XmlOps.GetRoot(xem, ref zpDirXPath, vsVersion);
+
+                        // Check if the Xpath is rooted. if it is rooted, make sure the directory is created before unzipping
+                        if (Path.IsPathRooted(zpDirXPath))
+                        {
+                            if(!Directory.Exists(zpDirXPath))Directory.CreateDirectory(zpDirXPath);
+
+                            zipContainers.Add(new ZipContainer()
+                            {
+                                Completed = false,
+                                XPath = zpDirXPath,
+                                ZipName = Path.Combine(extractDirectory, zpFile),
+                                Error = false,
+                            });
+                        }
+                    }
+
+                }
+                // The list is replaced rather than appended to, so calling this again discards
+                // earlier entries.
+                prd.ZipContainers = zipContainers;
+            }
+
+            InstallMessage.InstallLog += Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogGotResources").ToString(), prd.PrdName);
+        }
+
+      
+
+    }
+}

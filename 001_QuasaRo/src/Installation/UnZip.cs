@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using QuasaRo.Containers;
+using QuasaRo.MiscOps;
+using QuasaRo.Global;
+
+using System.Diagnostics;
+using System.Threading;
+
+
+
+namespace QuasaRo.Installation
+{   
+    /// <summary>
+    /// Runs 7-Zip once per archive in parallel and waits for every process to report back.
+    /// </summary>
+    static class UnZip
+    {
+        /// <summary>
+        /// This method Unzips the Files
+        /// </summary>
+        /// <param name="prd">Product whose files are unzipped</param>
+        /// Returns true if the process was a success.
+        internal static Boolean UnZipFiles(ProductContainers prd, ref Dictionary<String, String> updatestatus, String zpexe, Boolean autooverwrite = false)
+        {
+            GlobalProperties.UpdateMessenger(prd, SafeOps.GetDictionaryValues("umUnzipping").ToString());
+
+
+            #region Update status
+
+            // The status key is added only once, so a repeat install for the same product keeps
+            // the first message.
+            if (!updatestatus.ContainsKey("Inst" + prd.PrdName))
+            {
+                updatestatus.Add("Inst" + prd.PrdName, String.Format(SafeOps.GetDictionaryValues("usKeyInstalling").ToString(), prd.PrdName));
+            }
+            LogContainer lc = new LogContainer()
+            {
+                Done = false,
+                name = "Inst" + prd.PrdName,
+                updtstatue = updatestatus
+            };
+            LogUpdater.Update(lc);
+
+            #endregion
+
+            //extract if the product exists
+            Boolean retValue = true;
+
+            foreach (ZipContainer zc in prd.ZipContainers)
+            {
+                InstallMessage.InstallLog+= Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogUnzippingTo").ToString(), zc.XPath); 
+
+
+                // Each archive starts at once without waiting, so all 7-Zip processes for the
+                // product run together.
+                Run7Zip(zc.ZipName, zc.XPath, zpexe, prd.ZipContainers, autooverwrite);
+            }
+
+
+            // Polls every 3 seconds until every archive is flagged Completed by an exit or error
+            // handler; if no handler ever fires for one archive, this loops forever.
+            while (!prd.ZipContainers.All(c => c.Completed == true))
+            {
+                Thread.Sleep(3000);
+            }
+
+            // On error the log entry stays not done and the step counter is not advanced.
+            if (prd.ZipContainers.Any(c => c.Error == true))
+            {
+                return false;
+            }
+
+            lc.Done = true;
+            GlobalProperties.CurrentStep++;
+
+
+
+            return retValue;
+        }
+
+        public static void Run7Zip(String zpfl, String outloc, String svnzpexe, List<ZipContainer> cntrs, Boolean autooverwrite = false)
+        {
+            OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logUnzippingTo").ToString(), outloc));
+
+            Process gzip = new Process();
+            // Needed so the Exited event is raised at all.
+            gzip.EnableRaisingEvents = true;
+            gzip.Exited += new EventHandler((sender, e) => process_Exited(sender, e, zpfl, cntrs));
+            // ErrorDataReceived only fires if stderr is redirected and read, which this start info
+            // does not set up.
+            gzip.ErrorDataReceived += new DataReceivedEventHandler((sender, e) => process_ErrorDataReceived(sender, e, zpfl, cntrs));
+
+
+            ProcessStartInfo gzipi = new ProcessStartInfo();
+            if (!GlobalProperties.DisplayUnzipping)
+            {
+                gzipi.CreateNoWindow = true;
+                gzipi.WindowStyle = ProcessWindowStyle.Hidden;
+            }
+
+            gzipi.FileName = svnzpexe;
+            // Example: x "C:\t\a.zip" -o"D:\out" extracts with full paths into D:\out; there is no
+            // space after -o.
+            gzipi.Arguments = "x \"" + zpfl + "\" -o\"" + outloc+"\"";
+            if (autooverwrite)
+            {
+                // -aoa overwrites existing files without prompting.
+                gzipi.Arguments += " -aoa";
+            }
+            gzip.StartInfo = gzipi;
+            gzip.Start();
+
+        }
+
+        private static void process_Exited(object sender, EventArgs e, String zpnm, List<ZipContainer> ctrs)
+        {
+            // Containers are matched by ZipName, so two entries with the same archive path would
+            // both resolve to the first one.
+            ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().Completed = true;
+
+            FileOps.RemoveReadOnly(ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().XPath);
+
+            InstallMessage.InstallLog += Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogUnzippedTo").ToString(), ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().XPath);
+        }
+
+        private static void process_ErrorDataReceived(object sender, EventArgs e, String zpnm, List<ZipContainer> ctrs)
+        {
+            // An error also marks the archive completed so the wait loop can end.
+            ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().Completed = true;
+            ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().Error = true;
+
+            InstallMessage.InstallLog += Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogErrUnzippingTo").ToString(), ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().XPath);
+        }
+
+
+        
+
+
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace QuasaRo
+{
+    /// <summary>
+    /// Enum will tell you if the installation occuring is Install, Modify, Repair or Uninstall operation.
+    /// </summary>
+    public enum InstallationType { Install, Modify, Repair, Uninstall };
+
+    public enum UninstallTypeEnum { Manual, Automatic, Completed };
+}

@@ -1,0 +1,216 @@
+using QuasaRo;
+using QuasaRo.Check;
+using QuasaRo.Containers;
+using QuasaRo.Global;
+using QuasaRo.MiscOps;
+using System;
+using System.IO;
+using System.Collections.Generic;
+using System.Xml.Linq;
+using System.Reflection;
+using System.Diagnostics;
+using System.Linq;
+using System.Windows;
+
+namespace QuasaRo.MiscOps
+{
+    static class XmlOps
+    {
+        internal static XElement GetRoot(XElement elem, ref string rtpth, VSVersions vsversion)
+        {
+            XElement retelem = elem;
+            if (retelem.Attribute("base") == null)
+            {
+                if (retelem.Attribute("name") != null)
+                {
+                    rtpth = Path.Combine(retelem.Attribute("name").Value, rtpth);
+                }
+                retelem = GetRoot(retelem.Parent, ref rtpth,vsversion);
+            }
+            else
+            {
+                string basestr = retelem.Attribute("base").Value;
+                string path = ((retelem.Attribute("base").Value == "MyDocuments") ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "PgmFls") ? Path.Combine(Misc.GetPgmFiles(), retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "VS2K12IDE") ? Path.Combine(vsversion.ISVS2K12, retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "VS2K13IDE") ? Path.Combine(vsversion.ISVS2K13, retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "VS2K10IDE") ? Path.Combine(vsversion.ISVS2K10, retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "WinV81Extensions") ? Path.Combine(Misc.GetWin81XtensionsPath(), retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "PhnV81Extensions") ? Path.Combine(Misc.GetPhn81XtensionsPath(), retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "PgmData") ? Path.Combine(Misc.GetProgramDataPath(), retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "WinFolder") ? Path.Combine(Misc.GetWinDirPath(), retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "System32") ? Path.Combine(Misc.GetSysFolder(), retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "VS2K5IDE") ? Path.Combine(vsversion.ISVS2K5, retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "VS2K8IDE") ? Path.Combine(vsversion.ISVS2K8, retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "C1ShortCutsMenu")?Path.Combine(Misc.GetC1ShortCutMenuPath(), retelem.Attribute("val").Value) : retelem.Attribute("val").Value);
+                rtpth = Path.Combine(path, rtpth);
+                return retelem;
+            }
+            return retelem;
+        }
+
+        internal static long GetTotalMbsDeposited(List<ProductContainers> prds)
+        {
+            long totalmbs = 0;
+            foreach (DRARITECTileControl tile in ((App)Application.Current).ProductDetail.ProductTiles)
+            {
+                if (tile.TileType == DRARITECTileControl.TileTypeEnum.Installed)
+                {
+                    string prdsize = GetProductNode(tile.ProductTitleString).Attribute("Size").Value;
+                    totalmbs += long.Parse(prdsize);
+                }
+            }
+            foreach (ProductContainers prd in prds)
+            {
+                string prdsize = GetProductNode(prd.PrdName).Attribute("Size").Value;
+                totalmbs += long.Parse(prdsize)*10;
+            }
+            return totalmbs;
+        }
+
+        internal static XElement GetBase(XElement elem)
+        {
+            XElement retelem = elem;
+            if (retelem.Attribute("base") == null)
+            {
+                retelem = GetBase(retelem.Parent);
+            }
+            else
+            {
+                string basestr = retelem.Attribute("base").Value;
+                return retelem;
+            }
+            return retelem;
+        }
+
+        internal static XElement GetCommonNode()
+        {
+            return GetProductXml().Root.Descendants("Common").FirstOrDefault();
+        }
+
+        internal static XDocument GetSharedDoc()
+        {
+            Stream strm = Assembly.GetExecutingAssembly().GetManifestResourceStream("QuasaRo.ASPWijmoSharedDB.xml");
+            XDocument pdcxml = null;
+            if (strm != null)
+            {
+                pdcxml = XDocument.Load(new StreamReader(strm));
+            }
+            return pdcxml;
+        }
+
+        internal static XDocument GetProductXml()
+        {
+            string localServer = Path.Combine(GlobalProperties.localServer, "Products.xml");
+            if (GlobalProperties.ProdXml == null)
+            {
+                if (OtherOps.IsHostnameAlive(GlobalProperties.Server + "/Products.xml"))
+                {
+                    try
+                    {
+                        OtherOps.Add2Log(string.Format(SafeOps.GetDictionaryValues("logReadingPxFrom").ToString(), GlobalProperties.Server));
+                    }
+                    catch 
+                    {                    
+                    }
+                    string Latest_Load_Time = GlobalProperties.Server;
+                    string text = WebClientEx.SendRequest(new Uri(GlobalProperties.Server + "/Products.xml").ToString(), new string[0]);
+                 
+                    try
+                    {
+                        string textToRemove = System.Text.Encoding.UTF8.GetString(System.Text.Encoding.UTF8.GetPreamble());
+                        if (text.StartsWith(textToRemove))
+                        {
+                            text = text.Remove(0, textToRemove.Length);
+                        }
+                        GlobalProperties.ProdXml = XDocument.Parse(text);
+                    }
+                    catch(Exception)
+                    {
+                    }
+                }
+                else
+                {
+                    try
+                    {
+                        try
+                        {
+                            OtherOps.Add2Log(string.Format(SafeOps.GetDictionaryValues("logReadingPxFrom").ToString(), localServer));
+                        }
+                        catch 
+                        {                         
+                        }
+                        GlobalProperties.ProdXml = XDocument.Parse(File.ReadAllText(localServer));
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+            return GlobalProperties.ProdXml;
+        }
+
+        internal static XElement GetProductNode(string dname)
+        {
+            Debug.Assert(dname != null);
+            XDocument myxmldoc = GetProductXml();
+            if (myxmldoc.Root.Descendants("Product").Where(p => p.Attribute("displnm").Value == dname) != null
+                && myxmldoc.Root.Descendants("Product").Where(p => p.Attribute("displnm").Value == dname).Count() > 0)
+            {
+                return myxmldoc.Root.Descendants("Product").Where(p => p.Attribute("displnm").Value == dname).FirstOrDefault();
+            }
+            return null;
+        }
+
+        internal static string GetTitle(string dname)
+        {
+            return GetProductNode(dname).Attribute("title").Value;
+        }
+
+        internal static void UpdateTotalMBS(List<ProductContainers> prds, bool installation = false)
+        {
+            foreach (ProductContainers prd in prds)
+            {
+                string prdsize = GetProductNode(prd.PrdName).Attribute("Size").Value;
+                if (!installation)
+                {
+                    GlobalProperties.TotalMBS -= (long.Parse(prdsize) * 10);
+                }
+                else
+                {
+                    GlobalProperties.TotalMBS += (long.Parse(prdsize) * 10);
+                }
+            }
+        }
+
+        internal static string GetDisplayVersion()
+        {
+            string version = "";
+            version = GetProductXml().Root.Descendants("BaseControlPanelEntry").FirstOrDefault().Descendants("Key").Where(k => k.Attribute("name").Value == "DisplayVersion").FirstOrDefault().Attribute("value").Value;
+            version = "VelteNor Studio Version " + version;
+            return version;
+
+        }
+
+        internal static string GetLaunchableExe(string displnm) 
+        {
+            XElement launchNode = GetProductXml().Root.Descendants("Product").Where(elem => elem.Attribute("displnm").Value == displnm).FirstOrDefault().Elements("Launch").FirstOrDefault();
+            return Path.Combine(Misc.GetDecodedBase(launchNode.Attribute("base").Value), launchNode.Attribute("val").Value);
+        }
+
+        internal static string GetProductColor(string displnm)
+        {
+            return GetProductXml().Root.Descendants("Product").Where(elem => elem.Attribute("displnm").Value == displnm).FirstOrDefault().Attribute("ThemeColor").Value;
+
+        }
+
+        internal static string GetLocalResourceLocation()
+        {
+            string loc = GetResourcePath().Attribute("value").Value;
+            return Path.Combine(Misc.GetProgramDataPath(), loc);
+        }
+
+        internal static List<XElement> GetResourceFiles()
+        {
+            return GetResourcePath().Descendants("file").ToList<XElement>();
+        }
+
+        internal static XElement GetResourcePath()
+        {
+            return GetCommonNode().Descendants("Key").Where(elem => elem.Attribute("name").Value == "ResourcePath").FirstOrDefault();
+        }
+
+        internal static string GetExplorerVersion()
+        {
+            return GetProductXml().Descendants("BaseControlPanelEntry").First().Descendants("Key").Where(key => key.Attribute("name").Value == "Version").First().Attribute("value").Value;
+        }
+    }
+}

@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using QuasaRo.MiscOps;
+using System.Windows.Threading;
+using System.Reflection;
+using System.Windows;
+using QuasaRo.Global;
+using QuasaRo.Containers;
+using QuasaRo;
+using System.Xml.Linq;
+
+namespace QuasaRo.MiscOps
+{
+    static class Xtraction
+    {
+        internal static bool ExtractResourceByName(string dir, string rnm, string outrnm = "", bool win = true)
+        {
+
+            OtherOps.Add2Log(string.Format(SafeOps.GetDictionaryValues("logXtractingingX2Y").ToString(), rnm, dir));
+               
+            bool extractionresonse = true;
+            if (win) //for windows resource 
+            {
+                Stream strm = Assembly.GetExecutingAssembly().GetManifestResourceStream(rnm);
+
+                string outputfilename = string.IsNullOrEmpty(outrnm) ? Path.Combine(dir, rnm) : Path.Combine(dir, outrnm);
+                if (strm != null)
+                {
+                    try
+                    {
+                        if (Directory.Exists(dir))
+                        {
+                            if (File.Exists(outputfilename))
+                            {
+                                try
+                                {
+                                    File.Delete(outputfilename);
+                                }
+                                catch
+                                {
+                                }
+                            }
+                            FileStream fileStream = new FileStream(outputfilename, FileMode.Create);
+                            int count = 0;
+                            byte[] bigBuffer = new byte[8192];
+                            do
+                            {
+                                count = strm.Read(bigBuffer, 0, bigBuffer.Length);
+                                if (count > 0)
+                                {
+                                    fileStream.Write(bigBuffer, 0, count);
+                                }
+                            } while (count == bigBuffer.Length);
+                            if (fileStream != null)
+                            {
+                                fileStream.Close();
+                                fileStream = null;
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        OtherOps.Add2Log(string.Format(SafeOps.GetDictionaryValues("logNotXtractingingX2Y").ToString(), rnm, dir));
+                        OtherOps.Add2Log(ex.Message);
+                        extractionresonse = false;
+                    }
+                }
+                strm = null;
+            }
+            else
+            {
+                Uri resourceFileUri = new Uri(rnm);
+                string filename = System.IO.Path.GetFileName(resourceFileUri.LocalPath);
+                string outputfilename = string.IsNullOrEmpty(outrnm) ? Path.Combine(dir, filename) : Path.Combine(dir, outrnm);
+                FileDownloader downld = new FileDownloader(rnm,outputfilename);
+                if (!downld.Download())
+                {
+                    return false;
+                }
+            }
+            return extractionresonse;
+        }
+
+        internal static bool XtractCommonResources(string temploc, ref Dictionary<string, string> updatestatus, bool modification = false)
+        {
+            if (!updatestatus.ContainsKey("XCmnRsrc"))
+            {
+                updatestatus.Add("XCmnRsrc", SafeOps.GetDictionaryValues("usXtractingCommonResource").ToString());
+            }
+            LogContainer lc = new LogContainer() { Done = false, name = "XCmnRsrc", updtstatue = updatestatus };
+            LogUpdater.Update(lc);
+            bool purlog = true;
+            if (!ExtractResourceByName(temploc, "QuasaRo._7zip.7za.exe", "7za.exe"))
+            {
+                throw new Exception(SafeOps.GetDictionaryValues("geNotXtractUnzipper").ToString());
+            }
+            if (!ExtractResourceByName(temploc, "QuasaRo.Product.C1Icons.7z", "Icons.7z"))
+            {
+                throw new Exception(SafeOps.GetDictionaryValues("geNotXtractIcons").ToString());
+            }
+            lc.Done = true;
+            return purlog;
+        }
+
+        internal static bool ExtractResourcesForProduct(string pname, string tmploc, ref Dictionary<string, string> updatestatus)
+        {
+            GlobalProperties.UpdateMessenger(new ProductContainers() { PrdName = pname }, SafeOps.GetDictionaryValues("umKeyDownloading").ToString(), false);
+            if (!updatestatus.ContainsKey("Xtrct" + pname))
+            {
+                updatestatus.Add("Xtrct" + pname, SafeOps.GetDictionaryValues("usKeyDownloading").ToString() + pname);
+            }
+            LogContainer lc = new LogContainer() { Done = false, name = "Xtrct" + pname, updtstatue = updatestatus };
+            LogUpdater.Update(lc);
+            XElement node = XmlOps.GetProductNode(pname);
+            foreach (XElement elem in node.Descendants("extract"))
+            {
+                if (elem.Attribute("value") != null)
+                {
+                    InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogXtractingRes") + elem.Attribute("value").Value;
+                    if (!ExtractResourceByName(tmploc, elem.Attribute("value").Value, "", false))
+                    {
+                        InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogNotXtractRes").ToString() + elem.Attribute("value").Value;
+                        lc.Done = true;
+                        return false;
+                    }
+                }
+            }
+            lc.Done = true;
+            return true;
+        }
+    }
+}

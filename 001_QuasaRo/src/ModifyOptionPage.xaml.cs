@@ -1,0 +1,105 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using QuasaRo.Global;
+using QuasaRo.Operations;
+using QuasaRo.Enums;
+
+namespace QuasaRo
+{
+    /// <summary>
+    /// Interaction logic for ModifyOptionPage.xaml
+    /// </summary>
+    public partial class ModifyOptionPage : Page
+    {
+        public ModifyOptionPage()
+        {
+            // Two separate try blocks, so a failure resizing the main window is logged without
+            // skipping the page's own size settings.
+            InitializeComponent();
+            try
+            {
+                Application.Current.MainWindow.Height = 500;
+                Application.Current.MainWindow.Width = 700;
+            }
+            catch (Exception ex)
+            {
+                LogUpdater.UpdateLogFile("ModifyOptionPage:" + ex.Message, "");
+            }
+
+            try
+            {
+                // The same 700 x 500 is set here as on the main window, so both agree whichever
+                // one governs the final size.
+                this.WindowHeight = 500;
+                this.WindowWidth = 700;
+            }
+            catch (Exception ex)
+            {
+                LogUpdater.UpdateLogFile("ModifyOptionPage:" + ex.Message, "");
+            }
+        }
+
+        private void Uninstall_Click(object sender, RoutedEventArgs e)
+        {
+            // This is set before any check, so it changes even when nothing is installed or the
+            // user answers No.
+            GlobalProperties.InstallationType = InstallationTypeEnum.UnInstall;
+            // Uninstall needs at least one installed group; with none, only a notice is shown.
+            if (GlobalProperties.ListOfGroups.Count() > 0)
+            {
+                DRARITECMessageBox lblMessHead = new DRARITECMessageBox(StringOperations.GetDictionaryValues("UninstallHeader"), StringOperations.GetDictionaryValues("UninstallDescription"), MessageBoxButton.YesNo, "", "");
+                bool? dlgResult = lblMessHead.ShowDialog();
+                // ShowDialog returns bool?, and only an explicit Yes continues; No or closing the
+                // dialog does nothing.
+                if (dlgResult == true)
+                {
+                    LogUpdater.UpdateLogFile("iLogUnInstallingProd", "");
+                    ProductSelectionPage ProductSelectionPage = new ProductSelectionPage();
+                    NavigationService.Navigate(ProductSelectionPage);
+                }
+            }
+            else
+            {
+                DRARITECMessageBox lblMessHead = new DRARITECMessageBox(StringOperations.GetDictionaryValues("UnInstallHeadingStr"), StringOperations.GetDictionaryValues("RepairBodyStr"), MessageBoxButton.OK, "", "");
+                lblMessHead.ShowDialog();
+            }
+        }
+
+        private void Repair_Click(object sender, RoutedEventArgs e)
+        {
+            GlobalProperties.InstallationType = InstallationTypeEnum.Repair;
+            if (GlobalProperties.ListOfGroups.Count() < 1)
+            {
+                DRARITECMessageBox lblMessHead = new DRARITECMessageBox(StringOperations.GetDictionaryValues("RepairHeadingStr"), StringOperations.GetDictionaryValues("RepairBodyStr"), MessageBoxButton.OK, "", "");
+                lblMessHead.ShowDialog();
+            }
+            else
+            {
+                // Only repair checks the host before going on; uninstall proceeds without a
+                // connectivity check.
+                if (!WebOperations.IsHostnameAlive(StringOperations.GetDictionaryValues("CheckSite")))
+                {
+                    DRARITECMessageBox lblMessHead = new DRARITECMessageBox("", StringOperations.GetDictionaryValues("ErrorConecting"), MessageBoxButton.OK, "", "");
+                    lblMessHead.ShowDialog();
+                    return;
+                }
+                LogUpdater.UpdateLogFile("iLogRepairingProd", "");
+                ProductSelectionPage _IntroPage = new ProductSelectionPage();
+                NavigationService.Navigate(_IntroPage);
+            }
+        }
+
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            ExitPage ExitPage = new ExitPage();
+            NavigationService.Navigate(ExitPage);
+        }
+
+        private void btnMin_Click(object sender, RoutedEventArgs e)
+        {
+            Application.Current.MainWindow.WindowState = WindowState.Minimized;
+        }
+    }
+}

@@ -1,0 +1,126 @@
+using Microsoft.Win32;
+using System;
+
+namespace QuasaRo.Operations
+{
+    /// <summary>
+    /// Reads the local machine's framework setup keys under NDP to decide which runtimes are
+    /// present.
+    /// </summary>
+    public class FrameWorkVersions
+    {
+        /// <summary>
+        /// .net45, .net40, .net35 Check
+        /// </summary>
+        /// <returns></returns>
+        public static bool IsNet35orAboveInstalled()
+        {
+            // Returns true as soon as any one of the three checks finds a runtime. Because &&
+            // short-circuits, the later checks run only when the earlier ones find nothing.
+            if ((!IsNET35Installed()) && (!IsNET40Installed()) && (!IsNET45OrLaterInstalled()))
+            {
+                return false;
+            }
+            return true;
+        }
+
+        #region Native Verion Checks
+
+        private static bool IsNET35Installed()
+        {
+            bool result = false;
+            using (RegistryKey ndpKey = RegistryKey.OpenRemoteBaseKey(
+                                            RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            {
+                // Subkey names are matched by prefix, so every name that starts with "v3.5"
+                // counts.
+                foreach (string versionKeyName in ndpKey.GetSubKeyNames())
+                {
+                    if (versionKeyName.StartsWith("v3.5"))
+                    {
+                        RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName);
+                        // A missing Install value defaults to an empty string, which is not "1",
+                        // so that version is treated as not installed.
+                        string installString = versionKey.GetValue("Install", "").ToString();
+                        if (installString == "1")
+                        {
+                            result = true;
+                            break;
+                        }
+                    }
+                }
+            }
+            return result;
+        }
+
+        private static bool IsNET40Installed()
+        {
+            bool result = false;
+            using (RegistryKey ndpKey = RegistryKey.OpenRemoteBaseKey(
+                                            RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            {
+                foreach (string versionKeyName in ndpKey.GetSubKeyNames())
+                {
+                    // The "v4" prefix matches every subkey name that starts with it, not just one
+                    // exact version.
+                    if (versionKeyName.StartsWith("v4") )
+                    {
+                        RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName);
+                        string installString2 = versionKey.GetValue("Install", "").ToString();
+                        if (installString2 == "1")
+                        {
+                            result = true;
+                            break;
+                        }
+                    }
+                }
+            }
+            return result;
+        }
+
+        private static bool IsNET45OrLaterInstalled()
+        {
+            bool result = false;
+            using (RegistryKey ndpKey = RegistryKey.OpenRemoteBaseKey(
+                                            RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            {
+
+                foreach (string versionKeyName in ndpKey.GetSubKeyNames())
+                {
+                    if (versionKeyName.StartsWith("v4") )
+                    {
+                        RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName);
+
+
+                        string[] subkeyNames;
+                        subkeyNames = versionKey.GetSubKeyNames();
+
+
+                        // The result becomes true only for a "v4" key that has a "Full" subkey and
+                        // whose own Release value is non-empty. A missing Release reads as "" and
+                        // is skipped.
+                        foreach (string subkeyName in subkeyNames)
+                        {
+                            if (subkeyName == "Full")
+                            {
+                                if (!string.IsNullOrEmpty(versionKey.GetValue("Release", "").ToString()))
+                                {
+                                    result = true;
+                                    // This leaves only the inner loop. The outer loop keeps
+                                    // scanning, but result stays true.
+                                    break;
+                                }
+
+                            }
+                        }
+                    }
+                }
+
+            }
+
+            return result;
+        } 
+
+        #endregion
+    }
+}
