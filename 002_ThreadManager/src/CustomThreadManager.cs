@@ -409,7 +409,7 @@ namespace ThreadManager
                     cpusToUse = NoOfCPUsToUse;
                 }
                 //create the thread object here
-                CustomThread th = new CustomThread(delegate
+                CustomThread th = new CustomThread(delegate()
                 {
                     // The counter is incremented when the job body runs, not when it is created,
                     // so auto names and SerialNo reflect jobs started so far, e.g. two started
@@ -757,7 +757,7 @@ namespace ThreadManager
                     cpusToUse = NoOfCPUsToUse;
                 }
                 //create the thread object here
-                CustomThread th = new CustomThread(delegate
+                CustomThread th = new CustomThread(delegate()
                 {
                     NoOfThreads++;
                     try
