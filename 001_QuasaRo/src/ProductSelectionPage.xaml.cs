@@ -26,6 +26,8 @@ namespace QuasaRo
             InitializeComponent();
             thManager.ExceptionThrown += ThManager_ExceptionThrown;
             thManager.ProgressChanged += ThManager_ProgressChanged;
+            thManagerExtract.ExceptionThrown += ThManager_ExceptionThrown;
+            thManagerExtract.ProgressChanged += ThManager_ProgressChanged;
 
             ResetPage();
             // The tile container can ask for the page to be laid out again after the groups

@@ -250,7 +250,10 @@ namespace QuasaRo.Global
             }
         }
 
-        public static InstallationTypeEnum InstallationType { get => installationType; set => installationType = value; }
+        /// <summary>
+        /// A new type drops the group list, which is then made again for that type.
+        /// </summary>
+        public static InstallationTypeEnum InstallationType { get => installationType; set { installationType = value; lstOfGroup = null; } }
 
         public static IEnumerable<GroupDetail> ListOfGroups
         {

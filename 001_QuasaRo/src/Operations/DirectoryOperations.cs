@@ -158,7 +158,7 @@ namespace QuasaRo.Operations
                     // missing or empty source leaves both folders untouched.
                     if (Directory.GetDirectories(srcFolder).Count() > 0 || Directory.GetFiles(srcFolder).Count() > 0)
                     {
-                        FileOperations.RemoveReadOnly(descFolder);
+                        RemoveReadOnly(descFolder);
                         Directory.Move(srcFolder, descFolder);
                     }
 

@@ -285,11 +285,8 @@ namespace QuasaRo.Operations
                 {
                     ActionToTake = ThreadManager.ThreadActions.Suspend
                 };
-                while (p.DoNotRun || p.ThreadStatus != ThreadManager.ThreadStatuses.Started) { System.Threading.Thread.Sleep(100); }
-                if (p.ThreadStatus == ThreadManager.ThreadStatuses.Started)
-                {
-                    MoveProductsDataToTempFolder(p, progress);
-                }
+                while (p.DoNotRun) { System.Threading.Thread.Sleep(100); }
+                MoveProductsDataToTempFolder(p, progress);
             }
         }
 

@@ -48,12 +48,8 @@ namespace QuasaRo.Operations
         {
             foreach (var res in GlobalProperties.CommonResaurceDetail)
             {
-                DirectoryOperations.DeleteFoldersWithParent(
-                                                          res.ResaurcePath + "\\"
-                                                          + res.Val + "\\"
-                                                          + res.BaseFldr + "\\"
-                                                          + res.ResaurceName
-                                                          );
+                FileOperations.DeleteFile(res.BaseFldr + "\\" + res.Val + "\\" + res.ResaurceBaseFldr + "\\" + res.ResaurceName);
+                DirectoryOperations.DeleteFoldersWithParent(res.BaseFldr + "\\" + res.Val + "\\" + res.ResaurceBaseFldr);
             }
         }
 

@@ -1,0 +1,9 @@
+namespace QuasaRo.Models
+{
+    /// <summary>
+    /// A condition under which installing fails.
+    /// </summary>
+    public class FailCondition
+    {
+    }
+}

@@ -1,0 +1,50 @@
+using QuasaRo.Global;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace QuasaRo.Operations
+{
+    /// <summary>
+    /// Reads the product catalogue. A missing element or attribute reads as null, and a missing
+    /// element has no children.
+    /// </summary>
+    public class XmlOperations
+    {
+        /// <summary>
+        /// Loads the catalogue from GlobalProperties.ProductXmlPath, an address or a file.
+        /// </summary>
+        public static XDocument GetProductXml()
+        {
+            return XDocument.Load(GlobalProperties.ProductXmlPath);
+        }
+
+        public static IEnumerable<XElement> GetAllElementByName(string name)
+        {
+            return GlobalProperties.ProductXml.Descendants(name);
+        }
+
+        public static IEnumerable<XElement> GetChildElementsByName(XElement element, string name)
+        {
+            return element == null ? Enumerable.Empty<XElement>() : element.Elements(name);
+        }
+
+        public static string GetAnAttrValue(XElement element, string name)
+        {
+            return element?.Attribute(name)?.Value;
+        }
+
+        /// <summary>
+        /// The attribute of the first child called childName.
+        /// </summary>
+        public static string GetAttributeValueFromFirstChild(XElement element, string childName, string name)
+        {
+            return GetAnAttrValue(GetChildElementsByName(element, childName).FirstOrDefault(), name);
+        }
+
+        public static string GetXElementValue(XElement element)
+        {
+            return element?.Value;
+        }
+    }
+}
