@@ -82,7 +82,7 @@ namespace QuasaRo.Tests
         }
 
         [Fact]
-        public void BackupOfFilesInUseWaitsUntilTheUserHasClosedThem()
+        public async Task BackupOfFilesInUseWaitsUntilTheUserHasClosedThem()
         {
             ProductDetail product = DataGrid();
             Directory.CreateDirectory(ProductFolder(product));
@@ -97,11 +97,11 @@ namespace QuasaRo.Tests
             Assert.True(data.DoNotRun);
             Assert.Equal("Some files are in use", data.ThreadException.Message);
             Assert.Equal(ThreadActions.Suspend, data.ThreadException.ActionToTake);
-            Assert.False(job.Wait(300));
+            Assert.NotSame(job, await Task.WhenAny(job, Task.Delay(300)));
 
             Directory.Delete(backup, true);
             data.DoNotRun = false;
-            Assert.True(job.Wait(5000));
+            Assert.Same(job, await Task.WhenAny(job, Task.Delay(5000)));
             Assert.Equal("old", File.ReadAllText(backup + @"\old.txt"));
         }
 
