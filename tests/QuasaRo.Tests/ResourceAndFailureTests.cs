@@ -51,6 +51,8 @@ namespace QuasaRo.Tests
             Assert.DoesNotContain(3F, steps);
             Assert.DoesNotContain(4F, steps);
             Assert.False(WebOperations.IsHostnameAlive("http://127.0.0.1:1/"));
+            GlobalProperties.ProductXmlPath = "http://127.0.0.1:1/Products.xml";
+            Assert.Null(XmlOperations.GetProductXml());
         }
     }
 }

@@ -1,4 +1,5 @@
 using QuasaRo.Global;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
@@ -12,11 +13,20 @@ namespace QuasaRo.Operations
     public class XmlOperations
     {
         /// <summary>
-        /// Loads the catalogue from GlobalProperties.ProductXmlPath, an address or a file.
+        /// Loads the catalogue from GlobalProperties.ProductXmlPath, an address or a file. When it
+        /// can't be loaded, the failure is logged and the catalogue is null.
         /// </summary>
         public static XDocument GetProductXml()
         {
-            return XDocument.Load(GlobalProperties.ProductXmlPath);
+            try
+            {
+                return XDocument.Load(GlobalProperties.ProductXmlPath);
+            }
+            catch (Exception ex)
+            {
+                LogUpdater.UpdateLogFile("GetProductXml:" + ex.Message, "");
+                return null;
+            }
         }
 
         public static IEnumerable<XElement> GetAllElementByName(string name)
