@@ -9,6 +9,11 @@ namespace QuasaRo
     public partial class App : Application
     {
         /// <summary>
+        /// The run that the older version's progress and launch pages read.
+        /// </summary>
+        public ProductDetailUpdate ProductDetail { get; set; } = new ProductDetailUpdate();
+
+        /// <summary>
         /// The copy that the first install leaves in the package cache is the exe alone, so the
         /// assemblies it references are embedded in it and resolved from there.
         /// </summary>

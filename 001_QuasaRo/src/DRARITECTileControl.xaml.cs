@@ -33,11 +33,20 @@ namespace QuasaRo
         /// all products.
         /// </summary>
         private static readonly object jobLock = new object();
-        private readonly ProductDetail productDetail;
+        internal readonly ProductDetail productDetail;
         private TileTypeEnum typeBeforeJob;
 
         public TileTypeEnum TileType { get; set; }
         public float TileSize { get; set; }
+
+        /// <summary>
+        /// The older version's selection, which this tile does not show: the box is checked when
+        /// the product is chosen for a run of ProgressPage, and enabled while the tile's job would
+        /// install, update or repair it. ProgressName is its panel there.
+        /// </summary>
+        internal readonly CheckBox cbSelect = new CheckBox();
+        public bool Selected { get => cbSelect.IsChecked == true; set => cbSelect.IsChecked = value; }
+        public string ProgressName => productDetail.ProgressPnl;
 
         public DRARITECTileControl(string name, string title, bool isAlreadyInstalled, bool isOlderVer, string blurb, ImageSource image, string themeColour, float sizeInMB)
         {
@@ -282,6 +291,7 @@ namespace QuasaRo
                 && !(TileType == TileTypeEnum.None && GlobalProperties.InstallationType == InstallationTypeEnum.UnInstall);
             btnInstall.Visibility = showButton ? Visibility.Visible : Visibility.Hidden;
             progressBar.Visibility = showButton ? Visibility.Hidden : Visibility.Visible;
+            cbSelect.IsEnabled = TileType == TileTypeEnum.None || TileType == TileTypeEnum.Update || TileType == TileTypeEnum.Repair;
         }
     }
 }

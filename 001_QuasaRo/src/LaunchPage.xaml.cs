@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Linq.Expressions;
 
 using System.Windows;
@@ -6,6 +7,9 @@ using System.Windows.Controls;
 
 using QuasaRo.Containers;
 using QuasaRo.Controls;
+using QuasaRo.Global;
+using QuasaRo.Models;
+using QuasaRo.Operations;
 
 using QuasaRo.MiscOps;
 
@@ -83,10 +87,10 @@ namespace QuasaRo
             // Errors from either are swallowed.
             try
             {
-                DirectoryOps.DeleteDir(dir);
+                DirectoryOperations.DeleteFolderRecursive(dir, true);
                 // InstalledProductList is called again here rather than reusing the list LoadTiles
                 // read.
-                ServerOps.SendInfo(OtherOps.InstalledProductList(), true);
+                ServerOps.SendInfo(GlobalProperties.ListOfProducts.Where(p => p.IsAlreadyInstalles).ToList(), true);
             }
             catch { }
         }
@@ -100,9 +104,9 @@ namespace QuasaRo
         private void LoadTiles()
         {
             // One tile per installed product. An empty list leaves the container with no tiles.
-            foreach (ProductLaunchInfo launchInfo in OtherOps.InstalledProductList())
+            foreach (ProductDetail launchInfo in GlobalProperties.ListOfProducts.Where(p => p.IsAlreadyInstalles))
             {
-                DRARITECLaunchTile tile = new DRARITECLaunchTile(launchInfo.Title, launchInfo.Group, launchInfo.GroupImg, launchInfo.Name, launchInfo.SampleImg, launchInfo.Blurb);
+                DRARITECLaunchTile tile = new DRARITECLaunchTile(launchInfo.Title, launchInfo.GrpName, launchInfo.GrpImg, launchInfo.Name, launchInfo.SampleImg, launchInfo.Blurb);
                 Tiles.Add(tile);
             }
             // The container gets the finished list in a single assignment.
@@ -133,7 +137,7 @@ namespace QuasaRo
         private void btnExit_Click(object sender, RoutedEventArgs e)
         {
             // Runs before Shutdown so the cleanup happens while the application is still running.
-            OtherOps.DelteIEDll();
+            FileOperations.DelteIEDll();
             Application.Current.Shutdown();
         }
 

@@ -1,8 +1,10 @@
 using QuasaRo.Containers;
 using QuasaRo.Controls;
+using QuasaRo.Enums;
 using QuasaRo.Global;
 using QuasaRo.Installation;
 using QuasaRo.MiscOps;
+using QuasaRo.Operations;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using System.Linq;
@@ -18,6 +20,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Management;
 using System.Reflection;
+using ThreadManager;
 
 namespace QuasaRo
 {
@@ -55,9 +58,9 @@ namespace QuasaRo
 
             UninstallStatus.Visibility = Visibility.Collapsed;
 
-            if (GlobalProperties.Uninstall)
+            if (GlobalProperties.InstallationType == InstallationTypeEnum.UnInstall)
             {
-                if (GlobalProperties.Modify)
+                if (GlobalProperties.IsInstalledExeRunning)
                 {
                     InstallHead.Text = SafeOps.GetDictionaryValues("ModifyingHeading").ToString();
                     try
@@ -86,7 +89,7 @@ namespace QuasaRo
                     // A plain uninstall uses the smaller 700 x 500 window with the heading hidden.
                     // Modify keeps the 900 x 570 layout.
                     SafeOps.SafeCloseUninstall();
-                    FileOps.SetupLocalResource(false);
+                    FileOperations.SetupLocalResource(false);
                     
                     uninstallstatustext = UninstallStatus.Text;
                     UninstallStatus.Visibility = Visibility.Visible;
@@ -147,15 +150,15 @@ namespace QuasaRo
         }
         void ProgressPage_Loaded(object sender, RoutedEventArgs e)
         {
-            if (GlobalProperties.Modify)
+            if (GlobalProperties.IsInstalledExeRunning)
             {
                 // In modify mode, the checkbox state is not checked. Tiles for products installed
                 // before get no progress tile either way.
                 foreach(DRARITECTileControl tl in appProd.ProductTiles.Where(tl => tl.Selected).ToList())
                 {
-                    if (!tl.InstalledPreviously)
+                    if (!tl.productDetail.IsAlreadyInstalles)
                     {
-                        DRARITECProgressTile tile = new DRARITECProgressTile(tl.Group,tl.GroupImg,tl.TileText,tl.ProgressName);
+                        DRARITECProgressTile tile = new DRARITECProgressTile(tl.productDetail.GrpName, tl.productDetail.GrpImg, tl.tbTitle.Text, tl.ProgressName);
                         Tiles.Add(tile);
                     }
                 }
@@ -164,10 +167,10 @@ namespace QuasaRo
             {
                 foreach (DRARITECTileControl tl in appProd.ProductTiles.Where(tl => tl.Selected && tl.cbSelect.IsEnabled).ToList())
                 {
-                    if (!tl.InstalledPreviously)
+                    if (!tl.productDetail.IsAlreadyInstalles)
                     {
                         {
-                            DRARITECProgressTile tile = new DRARITECProgressTile(tl.Group, tl.GroupImg, tl.TileText, tl.ProgressName);
+                            DRARITECProgressTile tile = new DRARITECProgressTile(tl.productDetail.GrpName, tl.productDetail.GrpImg, tl.tbTitle.Text, tl.ProgressName);
                             Tiles.Add(tile);
                         }
                     }
@@ -184,7 +187,7 @@ namespace QuasaRo
             }
             // The temp directory must exist before the worker starts, because every install,
             // uninstall and target page uses _xtractdir.
-            _xtractdir = DirectoryOps.CreateTempDirectory(ref updatestring);
+            _xtractdir = DirectoryOperations.CreateTempDirectory();
 
             try
             {
@@ -252,7 +255,7 @@ namespace QuasaRo
                         {
                             // Uninstall targets every tile that has an existing control-panel
                             // registration, selected or not.
-                            this.prdcts = appProd.ProductTiles.Where(tl => !string.IsNullOrEmpty(tl.ExistingControlReg)).ToList();
+                            this.prdcts = appProd.ProductTiles.Where(tl => tl.productDetail.IsAlreadyInstalles).ToList();
                         }));
                         try
                         {
@@ -272,7 +275,7 @@ namespace QuasaRo
                         int remprdcnt = 0;
                         Dispatcher.Invoke(DispatcherPriority.Background, new System.Action(() =>
                         {
-                            this.prdcts = appProd.ProductTiles.Where(tl => tl.TileType == DRARITECTileControl.TileTypeEnum.ModifyInstalled && !tl.Selected).ToList();
+                            this.prdcts = appProd.ProductTiles.Where(tl => tl.TileType == TileTypeEnum.UnInstall && !tl.Selected).ToList();
                             // The count is captured inside the synchronous Invoke, so it is valid
                             // when the check below runs.
                             remprdcnt = this.prdcts.Count();
@@ -293,7 +296,7 @@ namespace QuasaRo
                         int inprdctcnt = 0;
                         Dispatcher.Invoke(DispatcherPriority.Background, new System.Action(() =>
                         {
-                            this.prdcts = appProd.ProductTiles.Where(tl => (tl.TileType == DRARITECTileControl.TileTypeEnum.NewInstall || tl.TileType == DRARITECTileControl.TileTypeEnum.OlderVersion) && tl.Selected).ToList();
+                            this.prdcts = appProd.ProductTiles.Where(tl => (tl.TileType == TileTypeEnum.None || tl.TileType == TileTypeEnum.Update) && tl.Selected).ToList();
                             inprdctcnt = this.prdcts.Count();
                         }));
 
@@ -348,7 +351,7 @@ namespace QuasaRo
                     {
                         try
                         {
-                            if (GlobalProperties.Modify)
+                            if (GlobalProperties.IsInstalledExeRunning)
                             {
                                 if (GlobalProperties.ModifyInstall)
                                 {
@@ -463,7 +466,7 @@ namespace QuasaRo
             // UpdateProgress reads this flag in modify mode. False shows the uninstall status
             // text, and true (set in RunInstallation) shows the progress tiles.
             GlobalProperties.ModifyInstall = false;
-            OtherOps.Add2Log(SafeOps.GetDictionaryValues("logUninstallingExisting").ToString());
+            LogUpdater.UpdateLogFile(SafeOps.GetDictionaryValues("logUninstallingExisting").ToString());
             running = true;
             Dispatcher.Invoke(DispatcherPriority.Background, new System.Action(() =>
             {
@@ -475,11 +478,11 @@ namespace QuasaRo
             GetProductsToUse(true);            
             if (Xtraction.XtractCommonResources(_xtractdir, ref updatestatues, false))
             {
-                DirectoryOps.KillExplorerProcesses();
+                DirectoryOperations.KillExplorerProcesses();
                 _prdthrds = new List<CustomThread>();
                 // Sizes are read before any uninstall thread starts, and UpdateTotalMBS adjusts
                 // them after all threads finish.
-                RegistryOps.GetControlMBS();
+                ManageRegistry.GetControlMBS();
                 foreach (ProductContainers prd in _prdcontainers)
                 {
                     prd.InstallComplete = false;
@@ -508,10 +511,10 @@ namespace QuasaRo
                 if (_prdcontainers.All(p => !p.ErrorInstalled) && !modification)
                 {
                     RemoveExe();
-                    RegistryOps.RemoveBaseControlPanelEntry();
+                    ManageRegistry.RemoveRegistryEntry(GlobalProperties.BaseRegistryDetail);
                     ShortCutOps.DeleteGlobalShortCuts();
-                    DirectoryOps.DeleteC1RootFolders();
-                    OtherOps.RemoveUniversalIcon();
+                    DirectoryOperations.DeleteC1RootFolders();
+                    ManageShortCuts.RemoveUniversalIcon();
                     InstallationMessages.InstallationCurrentMessage = SafeOps.GetDictionaryValues("iCUninstCompleteSuccess").ToString();
                 }
                 // In a modify run, worker_DoWork reports completion after the install phase, so
@@ -528,7 +531,7 @@ namespace QuasaRo
         {
             // Only files are deleted. Directories stay, and files that cannot be deleted are
             // skipped.
-            string path = GlobalProperties.pkCache;
+            string path = GlobalProperties.PkCache;
             {
                 if (Directory.Exists(path))
                 {
@@ -566,14 +569,14 @@ namespace QuasaRo
                 btnCancel.IsEnabled = false;
             }));
 
-            InstallationMessages.TotalOccupiedSpace = DirectoryOps.GetCDriveSize();
+            InstallationMessages.TotalOccupiedSpace = new DriveInfo("C").TotalSize / 1000 - MachineOperations.GetDriveFreeSize("C:");
             // The target is the current reading plus 70,000,000 in the same unit. For example,
             // 1,000,000,000 becomes 1,070,000,000.
-            InstallationMessages.DesiredOccupiedSpace = DirectoryOps.GetCDriveSize() + 70000000;
+            InstallationMessages.DesiredOccupiedSpace = InstallationMessages.TotalOccupiedSpace + 70000000;
 
             currentth = StartTask(new Action<object>(UpdateProgress), new object[1]);
             GetProductsToUse(true);
-            OtherOps.SaveUniversalIcon();
+            ManageShortCuts.SaveUniversalIcon();
             try
             {
                 if (Xtraction.XtractCommonResources(_xtractdir, ref updatestatues, modification))
@@ -584,7 +587,7 @@ namespace QuasaRo
                     {
                         GlobalProperties.UpdateMessenger(prds, SafeOps.GetDictionaryValues("umKeyQueued").ToString(), false);
                     }
-                    DirectoryOps.KillExplorerProcesses();
+                    DirectoryOperations.KillExplorerProcesses();
                     _prdthrds = new List<CustomThread>();
                     foreach (ProductContainers prd in _prdcontainers)
                     {
@@ -625,13 +628,15 @@ namespace QuasaRo
                         _prdcontainers = _prdcontainers.Where(p => !p.ErrorInstalled).ToList();
                         if (appProd.TypeOfInstall == InstallationType.Install)
                         {
-                            RegistryOps.MakeBaseControlPanelEntry(XmlOps.GetTotalMbsDeposited(_prdcontainers));
+                            GlobalProperties.TotalMBS = XmlOps.GetTotalMbsDeposited(_prdcontainers);
+                            ManageRegistry.AddRegistryEntry(GlobalProperties.BaseRegistryDetail);
+                            ManageRegistry.UpdateControlPanelEntry();
                             CopyExe();
                         }
                         if (appProd.TypeOfInstall == InstallationType.Modify)
                         {
                             XmlOps.UpdateTotalMBS(_prdcontainers, true);
-                            RegistryOps.UpdateControlPanelEntry();
+                            ManageRegistry.UpdateControlPanelEntry();
                         }
                         foreach (ProductContainers prd in _prdcontainers)
                         {
@@ -649,8 +654,8 @@ namespace QuasaRo
             }
             catch (Exception ex)
             {
-                OtherOps.Add2Log(SafeOps.GetDictionaryValues("logC1Failed").ToString());
-                OtherOps.Add2Log(ex.Message);
+                LogUpdater.UpdateLogFile(SafeOps.GetDictionaryValues("logC1Failed").ToString());
+                LogUpdater.UpdateLogFile(ex.Message);
                 ProcessCompleted(SafeOps.GetDictionaryValues("InstallationFailed").ToString(), true);
             }
             running = false;
@@ -677,8 +682,8 @@ namespace QuasaRo
             Backup.DeleteBackUpDirs(prd, ref updatestatues);
             if (!prd.ErrorInstalled)
             {
-                RegistryOps.RemoveProductRegistry(prd, ref updatestatues);
-                RegistryOps.RemoveUninstallRegistry(prd);
+                ManageRegistry.RemoveProductRegistry(prd);
+                ManageRegistry.RemoveRegistryEntry(ManageRegistry.GetRegistryDetail(XmlOps.GetProductNode(prd.PrdName), false));
             }
         }
         private void InstallProduct(object p)
@@ -689,7 +694,7 @@ namespace QuasaRo
             SafeOps.SafeClose(prd.ExesLocation);
             SafeOps.SafeRemove(prd.DirLocation);
 
-            OtherOps.Add2Log(SafeOps.GetDictionaryValues("logInstallingProd") + prd.PrdName);
+            LogUpdater.UpdateLogFile(SafeOps.GetDictionaryValues("logInstallingProd") + prd.PrdName);
             if (!InstallAllProducts.InstallProducts(prd, _xtractdir, ref updatestatues, true))
             {
                 Backup.RenameFolders(prd, false, true);
@@ -774,7 +779,7 @@ namespace QuasaRo
                     }
                     else
                     {
-                    FinishPage fp = new FinishPage(_xtractdir,msg, installation);                    
+                    FinishPage fp = new FinishPage(_xtractdir);                    
                     this.NavigationService.Navigate(fp);
                     }
                 }
@@ -783,7 +788,7 @@ namespace QuasaRo
 
         private void CopyExe()
         {
-            string path = GlobalProperties.pkCache;
+            string path = GlobalProperties.PkCache;
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
@@ -840,12 +845,12 @@ namespace QuasaRo
                 {
                     _prdcontainers.Add(new ProductContainers
                     {
-                        PrdName = prd.ProductTitleString,
+                        PrdName = prd.productDetail.DispName,
                         InstallComplete = false,
-                        UninstallString = prd.ExistingControlReg,
+                        UninstallString = prd.productDetail.CtrlPnlEntry,
                         ErrorInstalled = false,
-                        ExesLocation = prd.ExeLocation,
-                        DirLocation = prd.DirLocation
+                        ExesLocation = prd.productDetail.ExeLaunchInfo.BaseFolder + "\\" + prd.productDetail.ExeLaunchInfo.ExePath,
+                        DirLocation = new List<string> { prd.productDetail.DetetableDirsDetail.BaseFolder + "\\" + prd.productDetail.DetetableDirsDetail.Val }
                         
                     });
                     // PName uses the same title as PrdName, and UpdateProgress uses it to find the
@@ -854,7 +859,7 @@ namespace QuasaRo
                     {
                         InstallationStep = 0,
                         Message = "",
-                        PName = prd.ProductTitleString
+                        PName = prd.productDetail.DispName
                     });
                 }
             }
@@ -880,17 +885,17 @@ namespace QuasaRo
             foreach (DRARITECTileControl pd in this.prdcts)
             {
                 // Turns a title such as "Demo App 1.2" into "DemoApp12" for use as a name prefix.
-                string nonspacestring = GetNonSpacedString(pd.TileText);
+                string nonspacestring = GetNonSpacedString(pd.tbTitle.Text);
                 TextBlock tb = new TextBlock()
                 {
-                    Text = pd.TileText,
+                    Text = pd.tbTitle.Text,
                     Name = nonspacestring + "dsptxt"
                 };
                 Grid.SetColumn(tb, 0);
                 Grid.SetRow(tb, i);
                 TextBlock tb1 = new TextBlock()
                 {
-                    Text = pd.TileText,
+                    Text = pd.tbTitle.Text,
                     Name = nonspacestring + "pgstxt"
                 };
                 Grid.SetColumn(tb1, 1);

@@ -154,6 +154,17 @@ namespace QuasaRo.Containers
     }
 
     /// <summary>
+    /// One step of an install or uninstall in the log: its status line is updtstatue[name], and
+    /// Done is set when the step ends.
+    /// </summary>
+    public class LogContainer
+    {
+        public Boolean Done { get; set; }
+        public String name { get; set; }
+        public Dictionary<String, String> updtstatue { get; set; }
+    }
+
+    /// <summary>
     /// This class is used in for creating progress messages for installs and uninstalls
     /// </summary>
     class InstallationMessenger

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -12,6 +13,7 @@ using QuasaRo.Check;
 using QuasaRo.Global;
 using QuasaRo.Containers;
 using QuasaRo.Installation;
+using QuasaRo.Operations;
 
 namespace QuasaRo.Controls
 {
@@ -48,14 +50,14 @@ namespace QuasaRo.Controls
             this.GroupImg = grpImg;
             this.SampleImg = smpImg;
 
-            String resLoc = System.IO.Path.Combine(GlobalProperties.localServer, "Resources\\" + this.SampleImg);
+            String resLoc = System.IO.Path.Combine(GlobalProperties.LocalServer, "Resources\\" + this.SampleImg);
 
-            String resTloc = System.IO.Path.Combine(GlobalProperties.tempDir, this.SampleImg);
+            String resTloc = System.IO.Path.Combine(GlobalProperties.TempDirLcation, this.SampleImg);
             try
             {
-                if (!Directory.Exists(GlobalProperties.tempDir))
+                if (!Directory.Exists(GlobalProperties.TempDirLcation))
                 {
-                    DirectoryInfo dinfo = Directory.CreateDirectory(GlobalProperties.tempDir);
+                    DirectoryInfo dinfo = Directory.CreateDirectory(GlobalProperties.TempDirLcation);
                     // The folder is marked hidden only when it is first created.
                     dinfo.Attributes = FileAttributes.Directory | FileAttributes.Hidden;
                 }
@@ -91,7 +93,7 @@ namespace QuasaRo.Controls
         private void LaunchApp(object sender, RoutedEventArgs e)
         {
             // Launches by the name given at construction, not by the displayed title.
-            LaunchOps.LaunchApplication(this.MyName);
+            LaunchOperations.LaunchApplication(GlobalProperties.ListOfProducts.First(p => p.Name == this.MyName).ExeLaunchInfo);
         }
 
         #endregion

@@ -14,6 +14,7 @@ using QuasaRo.Check;
 using QuasaRo.Global;
 using QuasaRo.Containers;
 using QuasaRo.Installation;
+using QuasaRo.Operations;
 
 namespace QuasaRo.Controls
 {
@@ -95,9 +96,9 @@ namespace QuasaRo.Controls
                     draritecCard.CardTitle.Text = dpt.Group;
                     // Reachability is tested against Products.xml on the server; if it fails,
                     // group images are loaded from the local Resources folder.
-                    if (OtherOps.IsHostnameAlive(GlobalProperties.Server + "/Products.xml"))
+                    if (WebOperations.IsHostnameAlive(GlobalProperties.BaseUrl + "/Products.xml"))
                     {
-                        Uri ur = new Uri(GlobalProperties.Server + "/Resources/" + dpt.GroupImg, UriKind.Absolute);
+                        Uri ur = new Uri(GlobalProperties.BaseUrl + "/Resources/" + dpt.GroupImg, UriKind.Absolute);
 
                         draritecCard.CardImage.Source = new BitmapImage(ur);
                     }
@@ -106,7 +107,7 @@ namespace QuasaRo.Controls
                         //If internet is not reachable, check for the file locally.
                         BitmapImage bmpimg = new BitmapImage();
                         bmpimg.BeginInit();
-                        String loc = System.IO.Path.Combine(GlobalProperties.localServer, "Resources");
+                        String loc = System.IO.Path.Combine(GlobalProperties.LocalServer, "Resources");
                         bmpimg.UriSource = new Uri(System.IO.Path.Combine(loc, dpt.GroupImg));
                         bmpimg.EndInit();
                         draritecCard.CardImage.Source = bmpimg;

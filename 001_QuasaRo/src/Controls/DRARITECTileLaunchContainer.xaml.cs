@@ -89,7 +89,7 @@ namespace QuasaRo.Controls
                     draritecCard.CardTitle.Text = dpt.Group;
                     // Unlike the progress container, group images always come from the server,
                     // with no local fallback.
-                    Uri ur = new Uri(GlobalProperties.Server + "/Resources/" + dpt.GroupImg, UriKind.Absolute);
+                    Uri ur = new Uri(GlobalProperties.BaseUrl + "/Resources/" + dpt.GroupImg, UriKind.Absolute);
                     draritecCard.CardImage.Source = new BitmapImage(ur);
 
                     this.CardHolder.Children.Add(draritecCard);

@@ -1,3 +1,4 @@
+using QuasaRo.Containers;
 using QuasaRo.Enums;
 using QuasaRo.Models;
 using QuasaRo.Operations;
@@ -300,6 +301,38 @@ namespace QuasaRo.Global
         public static bool IsResaucesDownloaded { get; internal set; }
         public static bool IsResaucesDeleted { get; internal set; }
         public static List<ProductDetail> HiddenProdList { get; internal set; }
+
+        /// <summary>
+        /// The local copy of the product server beside the installed copy: the catalogue and, in
+        /// Resources, its shared files, which the older version's pages read when the server
+        /// can't be reached. FileOperations.SetupLocalResource fills it.
+        /// </summary>
+        public static string LocalServer => PkCache;
+
+        /// <summary>
+        /// The older version's progress page: a messenger for each product of the run, the steps
+        /// done, whether a modify run is installing, the total size in the base entry and whether
+        /// 7-Zip shows its window.
+        /// </summary>
+        internal static List<InstallationMessenger> Messenger { get; } = new List<InstallationMessenger>();
+        public static int CurrentStep { get; set; }
+        public static bool ModifyInstall { get; set; }
+        public static long TotalMBS { get; set; }
+        public static bool DisplayUnzipping { get; set; }
+
+        /// <summary>
+        /// Shows msg as the product's next step on the older version's progress page; done marks
+        /// the product finished.
+        /// </summary>
+        public static void UpdateMessenger(ProductContainers product, string msg, bool done = false)
+        {
+            foreach (InstallationMessenger messenger in Messenger.Where(m => m.PName == product.PrdName))
+            {
+                messenger.Message = msg;
+                messenger.Done = done;
+                messenger.InstallationStep++;
+            }
+        }
 
         private static XDocument productXml= null;
         private static MachineTypeEnum machineType = MachineTypeEnum.Default;

@@ -1,6 +1,7 @@
 using QuasaRo.Check;
 using QuasaRo.Containers;
 using QuasaRo.MiscOps;
+using QuasaRo.Operations;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,12 +46,12 @@ namespace QuasaRo.Installation
                     bool status = false;
                     if (!revert)
                     {
-                       status = DirectoryOps.RenameDirectory(val, newval);
+                       status = Rename(val, newval);
                        InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + string.Format(SafeOps.GetDictionaryValues("iLogRenamingX2Y").ToString(), val, newval, status.ToString());
                     }
                     else
                     {
-                        status = DirectoryOps.RenameDirectory(newval, val);
+                        status = Rename(newval, val);
                         InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + string.Format(SafeOps.GetDictionaryValues("iLogRenamingX2Y").ToString(), newval, val, status.ToString());
                     }
                     if (status == false)
@@ -61,6 +62,22 @@ namespace QuasaRo.Installation
                 }
             }
             return ToBeInstalled;
+        }
+
+        /// <summary>
+        /// Moves the folder, as DirectoryOperations does; false, logged there, when it can't.
+        /// </summary>
+        private static bool Rename(string from, string to)
+        {
+            try
+            {
+                DirectoryOperations.CopyFolderRecursive(from, to);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         internal static void DeleteBackUpDirs(List<ProductContainers> cntrs, ref Dictionary<string, string> updatestatus)
@@ -78,7 +95,7 @@ namespace QuasaRo.Installation
                     LogUpdater.Update(lc);
                     foreach (XElement elem in node.Descendants("DeleteableDir"))
                     {
-                        DirectoryOps.DeleteBackUpDirs(Path.Combine(QuasaRo.Check.Misc.GetDecodedBase(elem.Attribute("base").Value), elem.Attribute("newval").Value));
+                        DirectoryOperations.DeleteFolderRecursive(Path.Combine(QuasaRo.Check.Misc.GetDecodedBase(elem.Attribute("base").Value), elem.Attribute("newval").Value), true);
                     }
                     lc.Done = true;
                 }
@@ -101,7 +118,7 @@ namespace QuasaRo.Installation
                     LogUpdater.Update(lc);
                     foreach (XElement elem in node.Descendants("DeleteableDir"))
                     {
-                        DirectoryOps.DeleteBackUpDirs(Path.Combine(QuasaRo.Check.Misc.GetDecodedBase(elem.Attribute("base").Value), elem.Attribute("newval").Value));
+                        DirectoryOperations.DeleteFolderRecursive(Path.Combine(QuasaRo.Check.Misc.GetDecodedBase(elem.Attribute("base").Value), elem.Attribute("newval").Value), true);
                     }
                     lc.Done = true;
                 }
@@ -109,7 +126,7 @@ namespace QuasaRo.Installation
             }
             catch (Exception ex)
             {
-                OtherOps.Add2Log(MiscOps.SafeOps.GetDictionaryValues("logError").ToString() + ex.Message);
+                LogUpdater.UpdateLogFile(MiscOps.SafeOps.GetDictionaryValues("logError").ToString() + ex.Message);
             }
         }
     }

@@ -5,6 +5,7 @@ using QuasaRo.Check;
 using QuasaRo.Containers;
 using QuasaRo.Global;
 using QuasaRo.MiscOps;
+using QuasaRo.Operations;
 using System.IO;
 using System.Xml.Linq;
 using System.Windows;
@@ -42,40 +43,40 @@ namespace QuasaRo.Installation
             // install is false.
             if (prdcn.ToBeInstalled)
             {
-                OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logBackUpDirFor").ToString(), prdcn.PrdName));
+                LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logBackUpDirFor").ToString(), prdcn.PrdName));
 
                 // With install false, only the backup runs and the method returns true for a
                 // product marked for install.
                 if (install)
                 {
-                    OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logRootDirFor").ToString(), prdcn.PrdName));
+                    LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logRootDirFor").ToString(), prdcn.PrdName));
 
                     #region Create and get Roots
                     // Create the root directories for this product.
-                    if (!DirectoryOps.CreateRootDirectories(prdcn, ref updatestatus))
+                    if (!prdcn.DirLocation.All(dir => DirectoryOperations.CreateFolder(dir)))
                     {
-                        OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logNotRootDirFor").ToString(), prdcn.PrdName));
+                        LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logNotRootDirFor").ToString(), prdcn.PrdName));
                         return false;
                     }
                     #endregion
 
-                    OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logXtractResFor").ToString(), prdcn.PrdName));
+                    LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logXtractResFor").ToString(), prdcn.PrdName));
                     // Perform the next operation if the current operation was successful
                     if (!Xtraction.ExtractResourcesForProduct(prdcn.PrdName, temploc, ref updatestatus))
                     {
                         // The step counter is advanced here only on extraction failure; on success
                         // it is advanced inside the unzip call.
                         GlobalProperties.CurrentStep++;
-                        OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logNotXtractResFor").ToString(), prdcn.PrdName));
+                        LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logNotXtractResFor").ToString(), prdcn.PrdName));
                         return false;
                     }
 
                     #region Remvoe Registry
                     //Remove the existing installer registry
-                    RegistryOps.RemoveProductRegistry(prdcn, ref updatestatus);
+                    ManageRegistry.RemoveProductRegistry(prdcn);
                     // Old registry entries are removed before unzipping, so a failed unzip leaves
                     // the product with no registry entries at all.
-                    RegistryOps.RemoveUninstallRegistry(prdcn);
+                    ManageRegistry.RemoveRegistryEntry(ManageRegistry.GetRegistryDetail(XmlOps.GetProductNode(prdcn.PrdName), false));
                     #endregion
 
                     #region Unzipping
@@ -84,12 +85,12 @@ namespace QuasaRo.Installation
                     GetZipsToUnzip(prdcn, temploc, false);
 
                     // Perform the next operation if the current operation was successful
-                    OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logUnzipFileFor").ToString(), prdcn.PrdName));
+                    LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logUnzipFileFor").ToString(), prdcn.PrdName));
                     // The bundled 7za.exe is expected in the same temp folder the archives were
                     // extracted to.
                     if (!UnZip.UnZipFiles(prdcn, ref updatestatus, Path.Combine(temploc, "7za.exe")))
                     {
-                        OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logNotUnzipFileFor").ToString(), prdcn.PrdName));
+                        LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logNotUnzipFileFor").ToString(), prdcn.PrdName));
                         return false;
                     }
 
@@ -104,7 +105,7 @@ namespace QuasaRo.Installation
                     // after it is not checked.
                     if (!ShortCutOps.CreateShortCuts(prdcn, shortcutIconPath, ref updatestatus))
                     {
-                        OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logNotCreateShrtctFor").ToString(), prdcn.PrdName));
+                        LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logNotCreateShrtctFor").ToString(), prdcn.PrdName));
                         return false;
                     }
 
@@ -113,10 +114,10 @@ namespace QuasaRo.Installation
                     #region Registry
 
                     // Create the registry to the product
-                    RegistryOps.CreateProductRegistry(prdcn, ref updatestatus);
+                    ManageRegistry.CreateProductRegistry(prdcn);
 
                     // Create the uninstall registry for the product
-                    RegistryOps.CreateUninstallRegistry(prdcn);
+                    ManageRegistry.AddRegistryEntry(ManageRegistry.GetRegistryDetail(XmlOps.GetProductNode(prdcn.PrdName), false));
  
                     #endregion
 
@@ -127,7 +128,7 @@ namespace QuasaRo.Installation
             }
             else
             {
-                OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logBackUpDirFor").ToString(), prdcn.PrdName) + SafeOps.GetDictionaryValues("logKeyFailure").ToString());
+                LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logBackUpDirFor").ToString(), prdcn.PrdName) + SafeOps.GetDictionaryValues("logKeyFailure").ToString());
                 return false;
 
             }

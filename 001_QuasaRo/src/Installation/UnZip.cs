@@ -4,6 +4,7 @@ using System.Linq;
 using QuasaRo.Containers;
 using QuasaRo.MiscOps;
 using QuasaRo.Global;
+using QuasaRo.Operations;
 
 using System.Diagnostics;
 using System.Threading;
@@ -82,7 +83,7 @@ namespace QuasaRo.Installation
 
         public static void Run7Zip(String zpfl, String outloc, String svnzpexe, List<ZipContainer> cntrs, Boolean autooverwrite = false)
         {
-            OtherOps.Add2Log(String.Format(SafeOps.GetDictionaryValues("logUnzippingTo").ToString(), outloc));
+            LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logUnzippingTo").ToString(), outloc));
 
             Process gzip = new Process();
             // Needed so the Exited event is raised at all.
@@ -120,7 +121,7 @@ namespace QuasaRo.Installation
             // both resolve to the first one.
             ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().Completed = true;
 
-            FileOps.RemoveReadOnly(ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().XPath);
+            DirectoryOperations.RemoveReadOnly(ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().XPath);
 
             InstallMessage.InstallLog += Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogUnzippedTo").ToString(), ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().XPath);
         }

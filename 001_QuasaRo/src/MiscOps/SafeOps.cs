@@ -4,10 +4,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows;
 using QuasaRo.Check;
-using QuasaRo.StudioDemoActivator;
 using QuasaRo.Global;
-using QuasaRo.LanguageOps;
 using QuasaRo.Containers;
+using QuasaRo.Enums;
+using QuasaRo.Operations;
 
 namespace QuasaRo.MiscOps
 {
@@ -33,7 +33,7 @@ namespace QuasaRo.MiscOps
                         // Launch "val" values are paths relative to the program files folder.
                         names.Add(Path.Combine(Misc.GetPgmFiles(), item.Attribute("val").Value));
                     }
-                    names.Add(Path.Combine(GlobalProperties.pkCache, "C1Studio Demo Explorer.exe"));
+                    names.Add(Path.Combine(GlobalProperties.PkCache, "C1Studio Demo Explorer.exe"));
                     try
                     {
                         foreach (var item in names)
@@ -122,14 +122,14 @@ namespace QuasaRo.MiscOps
             }
             // filePath is looked up again in this pass, so a copy started after the first pass is
             // also stopped.
-            if (GlobalProperties.Modify || GlobalProperties.Uninstall)
+            if (GlobalProperties.IsInstalledExeRunning || GlobalProperties.InstallationType == InstallationTypeEnum.UnInstall)
             {
                 try
                 {
 
                     List<string> names = new List<string>();
                     names.Add(filePath);
-                    names.Add(Path.Combine(GlobalProperties.pkCache, "C1Studio Demo Explorer.exe"));
+                    names.Add(Path.Combine(GlobalProperties.PkCache, "C1Studio Demo Explorer.exe"));
                     try
                     {
                         foreach (var item in names)
@@ -179,7 +179,7 @@ namespace QuasaRo.MiscOps
                     {
                         try
                         {
-                            DirectoryOps.DeleteDir(item);
+                            DirectoryOperations.DeleteFolderRecursive(item, true);
                         }
                         catch (Exception)
                         {

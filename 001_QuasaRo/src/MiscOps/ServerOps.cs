@@ -2,8 +2,8 @@ using System;
 using QuasaRo.Global;
 using QuasaRo.Check;
 using QuasaRo.Containers;
+using QuasaRo.Models;
 using Microsoft.Win32;
-using QuasaRo.LanguageOps;
 
 using System.Collections.Generic;
 using System.Text;
@@ -12,7 +12,7 @@ namespace QuasaRo.MiscOps
 {
     internal static class ServerOps
     {
-        internal static void SendInfo(List<ProductLaunchInfo> instldprds, bool install = true)
+        internal static void SendInfo(List<ProductDetail> instldprds, bool install = true)
         {
             SendInfoToServer(install, instldprds);
         }
@@ -37,7 +37,7 @@ namespace QuasaRo.MiscOps
             return guid;
         }
 
-        internal static void SendInfoToServer(bool install, List<ProductLaunchInfo> instldprds)
+        internal static void SendInfoToServer(bool install, List<ProductDetail> instldprds)
         {
             string guid = CheckWebInstlReg();
             string data = "guid=" + guid;
@@ -61,7 +61,7 @@ namespace QuasaRo.MiscOps
             }
 
             data += ";os=" + osinfo + ";vs=" + vsver;
-            foreach (ProductLaunchInfo prd in instldprds)
+            foreach (ProductDetail prd in instldprds)
             {
                 string instlprd = prd.Name;
                 string instlprdver = prd.Version;
@@ -83,7 +83,7 @@ namespace QuasaRo.MiscOps
                 }
 
                 // One request is sent per product, with the same guid, os and vs prefix each time.
-                WebClientEx.SendRequest(SafeOps.GetDictionaryValues("ServerUpdateLink"), "installdata=" + mydata);
+                WebClientEx.SendRequest(SafeOps.GetDictionaryValues("ServerUpdateLink"), new[] { "installdata=" + mydata });
 
             }
         }

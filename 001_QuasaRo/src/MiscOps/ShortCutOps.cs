@@ -6,7 +6,7 @@ using System.Windows;
 using QuasaRo.Check;
 using QuasaRo.Containers;
 using QuasaRo.Global;
-using QuasaRo.LanguageOps;
+using QuasaRo.Operations;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Xml.Linq;
@@ -85,7 +85,7 @@ namespace QuasaRo.MiscOps
                     trgettmp.Attribute("base").Value == "PgmDt" ? Misc.GetProgramDataPath() :
                     trgettmp.Attribute("base").Value == "C1ShortCutsMenu" ? Misc.GetC1ShortCutMenuPath() : "", trgettmp.Attribute("dir").Value);
                 targetpath = Path.Combine(targetpath, trgettmp.Value);
-                int winver = Misc.GetWindowsVersion();
+                string winver = Misc.GetWindowsVersion();
 
                 XElement locationtmp = shtct.Descendants("Location").FirstOrDefault();
                 string c1ShortCuts = Misc.GetC1ShortCutMenuPath();

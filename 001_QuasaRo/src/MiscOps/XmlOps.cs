@@ -1,8 +1,10 @@
 using QuasaRo;
 using QuasaRo.Check;
 using QuasaRo.Containers;
+using QuasaRo.Enums;
 using QuasaRo.Global;
 using QuasaRo.MiscOps;
+using QuasaRo.Operations;
 using System;
 using System.IO;
 using System.Collections.Generic;
@@ -42,9 +44,9 @@ namespace QuasaRo.MiscOps
             long totalmbs = 0;
             foreach (DRARITECTileControl tile in ((App)Application.Current).ProductDetail.ProductTiles)
             {
-                if (tile.TileType == DRARITECTileControl.TileTypeEnum.Installed)
+                if (tile.TileType == TileTypeEnum.Open)
                 {
-                    string prdsize = GetProductNode(tile.ProductTitleString).Attribute("Size").Value;
+                    string prdsize = GetProductNode(tile.productDetail.DispName).Attribute("Size").Value;
                     totalmbs += long.Parse(prdsize);
                 }
             }
@@ -89,20 +91,20 @@ namespace QuasaRo.MiscOps
 
         internal static XDocument GetProductXml()
         {
-            string localServer = Path.Combine(GlobalProperties.localServer, "Products.xml");
-            if (GlobalProperties.ProdXml == null)
+            string localServer = Path.Combine(GlobalProperties.LocalServer, "Products.xml");
+            if (GlobalProperties.ProductXml == null)
             {
-                if (OtherOps.IsHostnameAlive(GlobalProperties.Server + "/Products.xml"))
+                if (WebOperations.IsHostnameAlive(GlobalProperties.BaseUrl + "/Products.xml"))
                 {
                     try
                     {
-                        OtherOps.Add2Log(string.Format(SafeOps.GetDictionaryValues("logReadingPxFrom").ToString(), GlobalProperties.Server));
+                        LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logReadingPxFrom").ToString(), GlobalProperties.BaseUrl));
                     }
                     catch 
                     {                    
                     }
-                    string Latest_Load_Time = GlobalProperties.Server;
-                    string text = WebClientEx.SendRequest(new Uri(GlobalProperties.Server + "/Products.xml").ToString(), new string[0]);
+                    string Latest_Load_Time = GlobalProperties.BaseUrl;
+                    string text = WebClientEx.SendRequest(new Uri(GlobalProperties.BaseUrl + "/Products.xml").ToString(), new string[0]);
                  
                     try
                     {
@@ -111,7 +113,7 @@ namespace QuasaRo.MiscOps
                         {
                             text = text.Remove(0, textToRemove.Length);
                         }
-                        GlobalProperties.ProdXml = XDocument.Parse(text);
+                        GlobalProperties.ProductXml = XDocument.Parse(text);
                     }
                     catch(Exception)
                     {
@@ -123,19 +125,19 @@ namespace QuasaRo.MiscOps
                     {
                         try
                         {
-                            OtherOps.Add2Log(string.Format(SafeOps.GetDictionaryValues("logReadingPxFrom").ToString(), localServer));
+                            LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logReadingPxFrom").ToString(), localServer));
                         }
                         catch 
                         {                         
                         }
-                        GlobalProperties.ProdXml = XDocument.Parse(File.ReadAllText(localServer));
+                        GlobalProperties.ProductXml = XDocument.Parse(File.ReadAllText(localServer));
                     }
                     catch (Exception)
                     {
                     }
                 }
             }
-            return GlobalProperties.ProdXml;
+            return GlobalProperties.ProductXml;
         }
 
         internal static XElement GetProductNode(string dname)

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Windows;
 using QuasaRo.Global;
 using QuasaRo.Containers;
+using QuasaRo.Operations;
 using QuasaRo;
 using System.Xml.Linq;
 
@@ -17,7 +18,7 @@ namespace QuasaRo.MiscOps
         internal static bool ExtractResourceByName(string dir, string rnm, string outrnm = "", bool win = true)
         {
 
-            OtherOps.Add2Log(string.Format(SafeOps.GetDictionaryValues("logXtractingingX2Y").ToString(), rnm, dir));
+            LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logXtractingingX2Y").ToString(), rnm, dir));
                
             bool extractionresonse = true;
             if (win) //for windows resource 
@@ -61,8 +62,8 @@ namespace QuasaRo.MiscOps
                     }
                     catch (Exception ex)
                     {
-                        OtherOps.Add2Log(string.Format(SafeOps.GetDictionaryValues("logNotXtractingingX2Y").ToString(), rnm, dir));
-                        OtherOps.Add2Log(ex.Message);
+                        LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logNotXtractingingX2Y").ToString(), rnm, dir));
+                        LogUpdater.UpdateLogFile(ex.Message);
                         extractionresonse = false;
                     }
                 }
@@ -73,8 +74,11 @@ namespace QuasaRo.MiscOps
                 Uri resourceFileUri = new Uri(rnm);
                 string filename = System.IO.Path.GetFileName(resourceFileUri.LocalPath);
                 string outputfilename = string.IsNullOrEmpty(outrnm) ? Path.Combine(dir, filename) : Path.Combine(dir, outrnm);
-                FileDownloader downld = new FileDownloader(rnm,outputfilename);
-                if (!downld.Download())
+                try
+                {
+                    new WebOperations().DownloadFile(rnm, outputfilename, "", false, true);
+                }
+                catch (Exception)
                 {
                     return false;
                 }

@@ -53,6 +53,7 @@ namespace QuasaRo.Models
         public string DispVersion { get => dispVersion; set => dispVersion = value; }
         public float SizeInMB { get => sizeInMB; set => sizeInMB = value; }
         public string Blurb { get => blurb; set => blurb = value; }
+        public string ProgressPnl { get => progressPnl; set => progressPnl = value; }
         public DetetableDirDetail DetetableDirsDetail { get => detetableDirDetail; set => detetableDirDetail = value; }
         public ExeLaunchDetail ExeLaunchInfo { get => exeLaunchDetail; set => exeLaunchDetail = value; }
         public ExtractionDetail ExtractionInfo { get => extractionDetail; set => extractionDetail = value; }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security;
+using System.Xml.Linq;
 
 
 namespace QuasaRo.Operations
@@ -146,6 +147,16 @@ namespace QuasaRo.Operations
                         explorer.Quit();
                 }
             }
+        }
+
+        /// <summary>
+        /// Deletes the shared folders that the catalogue's Common section lists as DeleteableDir,
+        /// with everything in them.
+        /// </summary>
+        internal static void DeleteC1RootFolders()
+        {
+            foreach (XElement dir in XmlOperations.GetAllElementByName("Common").Descendants("DeleteableDir"))
+                DeleteFolderRecursive(Path.Combine(MachineOperations.GetDecodedBase(XmlOperations.GetAnAttrValue(dir, "base")), XmlOperations.GetAnAttrValue(dir, "val")), true);
         }
 
         internal static void CopyFolderRecursive(string srcFolder, string descFolder, bool replace = true)

@@ -1,6 +1,9 @@
+using QuasaRo.Containers;
 using QuasaRo.Global;
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using ThreadManager;
 
@@ -14,6 +17,7 @@ namespace QuasaRo.Operations
     {
         #region Public Methods and Operators
         static string LogMsg = "";
+        static readonly List<LogContainer> Steps = new List<LogContainer>();
 
         public static CustomThreadManager thManagerWriteLog = new CustomThreadManager();
 
@@ -49,8 +53,27 @@ namespace QuasaRo.Operations
         private static void WriteTextInLogFile(ThreadSharedData sharedData)
         {
             // Writes the whole buffer each time, replacing the file's contents. Splitting on '\n'
-            // leaves the '\r' of each NewLine at the end of every line.
-            File.WriteAllLines(sharedData.ParameterObject.ToString(), LogMsg.Split('\n'));
+            // leaves the '\r' of each NewLine at the end of every line. The steps' status lines
+            // follow, with "..." while a step runs.
+            lock (Steps)
+                File.WriteAllLines(sharedData.ParameterObject.ToString(), LogMsg.Split('\n').Concat(Steps.Select(s => s.name + "->" + s.updtstatue[s.name] + (s.Done ? "" : "..."))));
+        }
+
+        /// <summary>
+        /// Writes the log file now, as its job does on each run.
+        /// </summary>
+        public static void WriteLog()
+        {
+            WriteTextInLogFile(new ThreadSharedData() { ParameterObject = GlobalProperties.LogLocation });
+        }
+
+        /// <summary>
+        /// Adds a step to the end of the log, where its status line stays.
+        /// </summary>
+        public static void Update(LogContainer lc)
+        {
+            lock (Steps)
+                Steps.Add(lc);
         }
 
         /// <summary>

@@ -64,6 +64,7 @@ namespace QuasaRo.Operations
                     ThemeClrCode = XmlOperations.GetAnAttrValue(pdt, "ThemeColor"),
                     DispVersion = XmlOperations.GetAnAttrValue(pdt, "Version"),
                     SizeInMB = float.Parse(XmlOperations.GetAnAttrValue(pdt, "Size")),
+                    ProgressPnl = XmlOperations.GetAnAttrValue(pdt, "ProgressPanel"),
                     Blurb = XmlOperations.GetXElementValue(XmlOperations.GetChildElementsByName(pdt, "Blurb").FirstOrDefault()),
                     DetetableDirsDetail = deletDetail,
                     ExeLaunchInfo = exeDetail,

@@ -1,4 +1,7 @@
 using Microsoft.Win32;
+using QuasaRo.Containers;
+using QuasaRo.Global;
+using QuasaRo.MiscOps;
 using QuasaRo.Models;
 using System;
 using System.Linq;
@@ -106,6 +109,48 @@ namespace QuasaRo.Operations
         public static void RemoveRegistryEntry(RegistryDetail registryDetail)
         {
             Registry.LocalMachine.DeleteSubKeyTree(UninstallKey + registryDetail.CtrlPnlEntry, false);
+        }
+
+        /// <summary>
+        /// The size that the base entry shows in Programs and Features, 0 when it shows none. It is
+        /// kept in GlobalProperties.TotalMBS, which UpdateControlPanelEntry writes back.
+        /// </summary>
+        public static long GetControlMBS()
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(UninstallKey + GlobalProperties.BaseRegistryDetail.CtrlPnlEntry, false))
+            {
+                return GlobalProperties.TotalMBS = Convert.ToInt64(key?.GetValue("EstimatedSize") ?? 0);
+            }
+        }
+
+        public static void UpdateControlPanelEntry()
+        {
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(UninstallKey + GlobalProperties.BaseRegistryDetail.CtrlPnlEntry))
+            {
+                key.SetValue("EstimatedSize", (int)GlobalProperties.TotalMBS, RegistryValueKind.DWord);
+            }
+        }
+
+        /// <summary>
+        /// The product's own key, SOFTWARE\Publisher\name of its entry, with its name and version.
+        /// </summary>
+        public static void CreateProductRegistry(ProductContainers product)
+        {
+            RegistryDetail registryDetail = GetRegistryDetail(XmlOps.GetProductNode(product.PrdName), false);
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\" + registryDetail.Publisher + "\\" + registryDetail.CtrlPnlEntry))
+            {
+                key.SetValue("DisplayName", registryDetail.DispName);
+                key.SetValue("Version", registryDetail.DispVersion);
+            }
+        }
+
+        /// <summary>
+        /// A key that is not there is ignored.
+        /// </summary>
+        public static void RemoveProductRegistry(ProductContainers product)
+        {
+            RegistryDetail registryDetail = GetRegistryDetail(XmlOps.GetProductNode(product.PrdName), false);
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\" + registryDetail.Publisher + "\\" + registryDetail.CtrlPnlEntry, false);
         }
     }
 }
