@@ -62,8 +62,8 @@ namespace ThreadManager
         /// </summary>
         private System.Windows.Forms.Timer threaderManageTimer = new System.Windows.Forms.Timer();
         /// <summary>
-        /// Free physical memory below this many bytes, about 100 MB, blocks starting queued jobs
-        /// and marks continuous jobs with an error.
+        /// Free physical memory below this many bytes, about 100 MB, blocks starting jobs and
+        /// marks them with an error.
         /// </summary>
         public ulong MinimumMemoryRequired = 100000000;
         public bool AllThreadsStopped = true;
@@ -411,10 +411,6 @@ namespace ThreadManager
                 //create the thread object here
                 CustomThread th = new CustomThread(delegate()
                 {
-                    // The counter is incremented when the job body runs, not when it is created,
-                    // so auto names and SerialNo reflect jobs started so far, e.g. two started
-                    // jobs make the next unnamed one "thread2".
-                    NoOfThreads++;
                     try
                     {
                         //execute the required method here
@@ -432,7 +428,9 @@ namespace ThreadManager
                     }
                 }
                 );
-                th.SerialNo = NoOfThreads;
+                // The counter is incremented when the job is added, so every job gets its own
+                // SerialNo and each unnamed one its own name, e.g. "thread2" for the second job.
+                th.SerialNo = Interlocked.Increment(ref NoOfThreads);
                 th.Function = functionName;
                 th.SharedData = threaddata;
                 th.IsContiniousThread = isContiniousThread;
@@ -447,7 +445,7 @@ namespace ThreadManager
                 }
                 else
                 {
-                    th.ManagedThread.Name = "thread" + NoOfThreads;
+                    th.ManagedThread.Name = "thread" + th.SerialNo;
                 }
 
                 th.ThreadName = th.ManagedThread.Name;
@@ -586,10 +584,6 @@ namespace ThreadManager
                     {
                         try
                         {
-                            if (th.ManagedThread.Name == "TestThread6")
-                            {
-                                throw new Exception("exception thrown");
-                            }
                             RestartThread(th);
                         }
                         catch (Exception exc)
@@ -635,13 +629,12 @@ namespace ThreadManager
                         var cpu = getCurrentCpuUsage();
                         var mem = cInfo.AvailablePhysicalMemory;
                         var memUsed = GC.GetTotalMemory(true);
-                        // Low memory only records an error here; the job may still be started by
-                        // the check below, which clears that error.
+                        // Low memory records an error and leaves the job unstarted until a later tick.
                         if (mem < MinimumMemoryRequired)
                         {
                             th.SharedData.ThreadException = new ThreadException("Sufficient memory not available!");
                         }
-                        if (MaxMemorySize == -1 || MaxMemorySize > memUsed)
+                        else if (MaxMemorySize == -1 || MaxMemorySize > memUsed)
                         {
                             th.SharedData.ThreadException = null;
                             th.SharedData.Progress = 0;
@@ -704,7 +697,6 @@ namespace ThreadManager
                     var cpuusage = getCurrentCpuUsage();
                     var mem = cInfo.AvailablePhysicalMemory;
                     var memUsed = GC.GetTotalMemory(true);
-                    th.SharedData.Output = mem.ToString() + "," + memUsed.ToString();
                     if (mem < MinimumMemoryRequired)
                     {
                         th.SharedData.ThreadException = new ThreadException("Sufficient memory not available!");
@@ -759,7 +751,7 @@ namespace ThreadManager
                 //create the thread object here
                 CustomThread th = new CustomThread(delegate()
                 {
-                    NoOfThreads++;
+                    Interlocked.Increment(ref NoOfThreads);
                     try
                     {
                         //execute the required method here

@@ -18,13 +18,15 @@ namespace ThreadManager
         /// </summary>
         public void ReamMemoryDetails()
         {
-            ManagementObjectSearcher objectSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_LogicalDisk");
-            foreach (var o in objectSearcher.Get())
+            // Win32_OperatingSystem gives each figure in kilobytes.
+            using (ManagementObjectSearcher objectSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
+            using (ManagementObjectCollection rows = objectSearcher.Get())
+            foreach (var o in rows)
             {
-                TotalPageFileSpace += Convert.ToInt64(o["TotalPageFileSpace"]);
-                TotalPhysicalMemory += Convert.ToInt64(o["TotalPhysicalMemory"]);
-                TotalVirtualMemory += Convert.ToInt64(o["TotalVirtualMemory"]);
-                AvailableVirtualMemory += Convert.ToInt64(o["AvailableVirtualMemory"]);
+                TotalPageFileSpace += Convert.ToInt64(o["SizeStoredInPagingFiles"]);
+                TotalPhysicalMemory += Convert.ToInt64(o["TotalVisibleMemorySize"]);
+                TotalVirtualMemory += Convert.ToInt64(o["TotalVirtualMemorySize"]);
+                AvailableVirtualMemory += Convert.ToInt64(o["FreeVirtualMemory"]);
             }
         }
     }

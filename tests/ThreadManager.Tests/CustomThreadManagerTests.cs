@@ -31,17 +31,19 @@ namespace ThreadManager.Tests
         {
             CustomThread named = Queue("job", 2);
             CustomThread unnamed = manager.AddThread(data => { }, new ThreadSharedData());
+            CustomThread secondUnnamed = manager.AddThread(data => { }, new ThreadSharedData());
 
-            Assert.Equal(new[] { named, unnamed }, manager.CustomThreads);
+            Assert.Equal(new[] { named, unnamed, secondUnnamed }, manager.CustomThreads);
             Assert.Equal("job", named.ThreadName);
-            Assert.Equal("thread0", unnamed.ThreadName);
+            Assert.Equal("thread2", unnamed.ThreadName);
+            Assert.Equal("thread3", secondUnnamed.ThreadName);
             Assert.Equal(ThreadState.Unstarted, named.ManagedThread.ThreadState);
             Assert.Equal(3, named.ProcessorAffinity);
             Assert.Equal((int)Math.Pow(2, Environment.ProcessorCount) - 1, unnamed.ProcessorAffinity);
 
             Exception duplicate = Assert.Throws<Exception>(() => Queue("job"));
             Assert.Equal("Thread Name job already exists in the list", duplicate.Message);
-            Assert.Equal(2, manager.CustomThreads.Count);
+            Assert.Equal(3, manager.CustomThreads.Count);
         }
 
         [Fact]
