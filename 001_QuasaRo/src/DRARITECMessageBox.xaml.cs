@@ -84,8 +84,7 @@ namespace QuasaRo
                     NoButton2.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
                     NoButton2.Content = StringOperations.GetDictionaryValues("NobtnStr");
                     NoButton2.Style = (System.Windows.Style)Application.Current.Resources["MsgBtnButtonStyle"];
-                    // No and Cancel both use the Cancel handler and set DialogResult false, so
-                    // with YesNoCancel they give the same result.
+                    // No uses the Cancel handler and sets DialogResult false.
                     NoButton2.Click += new RoutedEventHandler(CancelButton1_Click);
                     Grid.SetColumn(NoButton2, 1);
                     ButtonGrid.Children.Add(NoButton2);
@@ -112,7 +111,7 @@ namespace QuasaRo
                     CancelButton2.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                     CancelButton2.Content = StringOperations.GetDictionaryValues("CancelbtnStr");
                     CancelButton2.Style = (System.Windows.Style)Application.Current.Resources["MsgBtnButtonStyle"];
-                    CancelButton2.Click += new RoutedEventHandler(CancelButton1_Click);
+                    CancelButton2.Click += new RoutedEventHandler(CancelButton2_Click);
                     Grid.SetColumn(CancelButton2, 2);
                     ButtonGrid.Children.Add(CancelButton2);
                     break;
@@ -129,6 +128,16 @@ namespace QuasaRo
 		/// </summary>
 		void CancelButton1_Click(object sender, RoutedEventArgs e)
 		{
+			this.DialogResult = false;
+		}
+
+		/// <summary>
+		/// Cancel of a Yes/No/Cancel dialog: DialogResult is false, as for No, and Result tells
+		/// the two apart.
+		/// </summary>
+		void CancelButton2_Click(object sender, RoutedEventArgs e)
+		{
+			this.Result = MessageBoxResult.Cancel;
 			this.DialogResult = false;
 		}
 
@@ -150,6 +159,11 @@ namespace QuasaRo
 		#endregion
 
 		#region Properity
+		/// <summary>
+		/// Cancel when the user picked Cancel in a Yes/No/Cancel dialog, otherwise None.
+		/// </summary>
+		public MessageBoxResult Result { get; private set; }
+
 		/// <summary>
 		/// 弹出窗体Title
 		/// </summary>

@@ -46,7 +46,7 @@ namespace QuasaRo
 			// release its files. The path is wrapped in quotes so spaces are allowed.
 			Process.Start(new ProcessStartInfo()
 			{
-				Arguments = "/C /T 5 & rd /s /q \"" + _exePath + "\"",
+				Arguments = "/C timeout /T 5 & rd /s /q \"" + _exePath + "\"",
 				WindowStyle = ProcessWindowStyle.Hidden,
 				CreateNoWindow = true,
 				FileName = "cmd.exe"

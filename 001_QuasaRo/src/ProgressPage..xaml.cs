@@ -150,6 +150,12 @@ namespace QuasaRo
         }
         void ProgressPage_Loaded(object sender, RoutedEventArgs e)
         {
+            // Loaded fires again when the page is shown again; the run under way keeps its tiles
+            // and its temp directory.
+            if (inProgress)
+            {
+                return;
+            }
             if (GlobalProperties.IsInstalledExeRunning)
             {
                 // In modify mode, the checkbox state is not checked. Tiles for products installed
@@ -313,8 +319,8 @@ namespace QuasaRo
                             }
 
                         }
-                        // These branches cover every mix except "both phases ran". In that case
-                        // the completion comes from RunInstallation.
+                        // These branches cover the mixes where the install phase did not run.
+                        // When it ran, the completion comes from RunInstallation.
                         if (inprdctcnt + remprdcnt == 0)
                         {
                             ProcessCompleted(SafeOps.GetDictionaryValues("NoProducts").ToString(), false);
@@ -322,10 +328,6 @@ namespace QuasaRo
                         if(remprdcnt > 0 && inprdctcnt == 0)
                         {
                             ProcessCompleted(SafeOps.GetDictionaryValues("UninstCompleteSuccess").ToString(), false);                            
-                        }
-                        if (remprdcnt == 0 && inprdctcnt > 0)
-                        {
-                            ProcessCompleted(SafeOps.GetDictionaryValues("InstCompleteSuccess").ToString(), false);
                         }
                         break;
                 }
@@ -711,10 +713,14 @@ namespace QuasaRo
         }
         private int GetCPUS()
         {
-            var mcs = new ManagementObjectSearcher("Select * from Win32_Processor");
-            // Counts Win32_Processor instances, which is the n used for the affinity mask.
-            int count = mcs.Get().Count;
-            return count;
+            using (var mcs = new ManagementObjectSearcher("Select * from Win32_Processor"))
+            using (var processors = mcs.Get())
+            {
+                // Adds up the logical processors of every Win32_Processor instance (one a
+                // socket), which is the n used for the affinity mask.
+                int count = processors.Cast<ManagementBaseObject>().Sum(p => Convert.ToInt32(p["NumberOfLogicalProcessors"]));
+                return count;
+            }
         }
         /// <summary>
         /// Only prms[0] reaches the action, so callers pass a one-element array. UpdateProgress
@@ -732,8 +738,8 @@ namespace QuasaRo
                     NoOfThreadsOnWork--;
                 }))
                 {
-                    // The mask has the low n bits set, where n is the number of Win32_Processor
-                    // instances. For example, 2 instances give 2^2 - 1 = 3, which is binary 11.
+                    // The mask has the low n bits set, where n is the number of logical
+                    // processors. For example, 2 processors give 2^2 - 1 = 3, which is binary 11.
                     ProcessorAffinity = (int)Math.Pow(2, GetCPUS()) - 1,
                     ManagedThread = 
                     {
@@ -747,8 +753,12 @@ namespace QuasaRo
             }
             catch (Exception ex)
             {
-                DRARITECMessageBox message = new DRARITECMessageBox(string.Empty, ex.Message, MessageBoxButton.OK);
-                message.ShowDialog();
+                // StartTask runs on the worker thread, so the dialog is shown on the UI thread.
+                Dispatcher.Invoke(DispatcherPriority.Background, new System.Action(() =>
+                {
+                    DRARITECMessageBox message = new DRARITECMessageBox(string.Empty, ex.Message, MessageBoxButton.OK);
+                    message.ShowDialog();
+                }));
                 // Rethrown after the dialog so the caller's catch logs the failure and completes
                 // the page.
                 throw ex;
@@ -762,6 +772,8 @@ namespace QuasaRo
         /// </summary>
         private void ProcessCompleted(string msg = "",bool installation = true)
         {
+            // The run is over, also when a step threw, so the progress loop ends.
+            running = false;
             // Called from worker threads, so navigation is marshalled onto the UI thread, which
             // NavigationService requires.
             Dispatcher.Invoke(DispatcherPriority.Background, new System.Action(() =>

@@ -45,7 +45,7 @@ namespace QuasaRo
                 // the server for bytes from that offset onward.
                 if (this.ResumeByte > 0)
                 {
-                    request.AddRange((int)ResumeByte);
+                    request.AddRange(ResumeByte);
                 }
                 return request; // our new request
             }

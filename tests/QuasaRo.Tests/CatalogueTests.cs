@@ -3,6 +3,7 @@ using QuasaRo.Global;
 using QuasaRo.Models;
 using QuasaRo.Operations;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Xunit;
 
@@ -20,8 +21,19 @@ namespace QuasaRo.Tests
         {
             WriteInstalledVersion("QuasaRo LineChart", "1.0.0.0");
             WriteInstalledVersion("QuasaRo PieChart", "0.9.0.0");
-
-            List<ProductDetail> products = ManageProducts.GetAllProducts().ToList();
+            // A size with a dot decimal reads the same where the decimal separator is a comma.
+            XmlOperations.GetAllElementByName("Product").Single(p => p.Attribute("name").Value == "LineChart").SetAttributeValue("Size", "2048.5");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            List<ProductDetail> products;
+            try
+            {
+                products = ManageProducts.GetAllProducts().ToList();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.Equal(new[] { "LineChart", "PieChart", "DataGrid" }, products.Select(p => p.Name));
             Assert.Equal("GridExport", Assert.Single(GlobalProperties.HiddenProdList).Name);
@@ -32,7 +44,7 @@ namespace QuasaRo.Tests
 
             Assert.Equal("Charts", current.GrpName);
             Assert.Equal("Lines", current.CatName);
-            Assert.Equal(2048F, current.SizeInMB);
+            Assert.Equal(2048.5F, current.SizeInMB);
             Assert.Equal("Plots values over time as connected lines.", current.Blurb);
             Assert.Equal(GlobalProperties.ProgramFilePath, current.ExtractionInfo.BaseFolder);
             Assert.Equal(@"QuasaRo Samples\Charts", current.ExtractionInfo.Val);

@@ -70,10 +70,14 @@ namespace QuasaRo.Tests
             Directory.CreateDirectory(ProductFolder(product));
             File.WriteAllText(ProductFolder(product) + @"\old.txt", "old");
             string backup = product.DetetableDirsDetail.BaseFolder + @"\" + product.DetetableDirsDetail.NewVal;
+            // A backup left by an earlier run is replaced.
+            Directory.CreateDirectory(backup + @"\stale");
 
-            ManageProducts.MoveProductsDataToTempFolder(JobData(product), steps.Add);
+            Task move = Task.Run(() => ManageProducts.MoveProductsDataToTempFolder(JobData(product), steps.Add));
+            Assert.True(move.Wait(5000));
             Assert.False(Directory.Exists(ProductFolder(product)));
             Assert.Equal("old", File.ReadAllText(backup + @"\old.txt"));
+            Assert.False(Directory.Exists(backup + @"\stale"));
 
             ManageProducts.RevertProductsData(product, steps.Add);
             Assert.Equal("old", File.ReadAllText(ProductFolder(product) + @"\old.txt"));
@@ -87,9 +91,9 @@ namespace QuasaRo.Tests
             ProductDetail product = DataGrid();
             Directory.CreateDirectory(ProductFolder(product));
             File.WriteAllText(ProductFolder(product) + @"\old.txt", "old");
-            // The folder in the way makes the move fail, as files in use do on Windows.
+            // A file in the way makes the move fail, as files in use do on Windows.
             string backup = product.DetetableDirsDetail.BaseFolder + @"\" + product.DetetableDirsDetail.NewVal;
-            Directory.CreateDirectory(backup + @"\busy");
+            File.WriteAllText(backup, "busy");
             ThreadSharedData data = JobData(product);
 
             Task job = Task.Run(() => ManageProducts.MoveProductsDataToTempFolder(data, steps.Add));
@@ -99,7 +103,7 @@ namespace QuasaRo.Tests
             Assert.Equal(ThreadActions.Suspend, data.ThreadException.ActionToTake);
             Assert.NotSame(job, await Task.WhenAny(job, Task.Delay(300)));
 
-            Directory.Delete(backup, true);
+            File.Delete(backup);
             data.DoNotRun = false;
             Assert.Same(job, await Task.WhenAny(job, Task.Delay(5000)));
             Assert.Equal("old", File.ReadAllText(backup + @"\old.txt"));

@@ -1,10 +1,13 @@
 using QuasaRo.Global;
+using QuasaRo.MiscOps;
 using QuasaRo.Models;
 using QuasaRo.Operations;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
 using Xunit;
 
 namespace QuasaRo.Tests
@@ -53,6 +56,32 @@ namespace QuasaRo.Tests
             Assert.False(WebOperations.IsHostnameAlive("http://127.0.0.1:1/"));
             GlobalProperties.ProductXmlPath = "http://127.0.0.1:1/Products.xml";
             Assert.Null(XmlOperations.GetProductXml());
+        }
+
+        [Fact]
+        public void OlderPagesReadTheCatalogueFromTheServerAndFailWhenItCannotBeRead()
+        {
+            XDocument catalogue = GlobalProperties.ProductXml;
+            GlobalProperties.ProductXml = null;
+            Assert.Equal("Products", XmlOps.GetProductXml().Root.Name.LocalName);
+
+            string broken = Directory.CreateDirectory(Path.Combine(ServerFolder, "broken")).FullName;
+            try
+            {
+                File.WriteAllText(Path.Combine(broken, "Products.xml"), "<Products>");
+                GlobalProperties.BaseUrl = ServerUrl + "/broken";
+                GlobalProperties.ProductXml = null;
+                Assert.Throws<XmlException>(() => XmlOps.GetProductXml());
+            }
+            finally
+            {
+                Directory.Delete(broken, true);
+            }
+
+            // Offline, the local copy is read; there is none here.
+            GlobalProperties.BaseUrl = "http://127.0.0.1:1";
+            Assert.ThrowsAny<IOException>(() => XmlOps.GetProductXml());
+            GlobalProperties.ProductXml = catalogue;
         }
     }
 }

@@ -57,8 +57,7 @@ namespace QuasaRo.Check
             }
 
             registryKeyPath += @"\Microsoft\Microsoft SDKs\Silverlight\v5.0";
-            var key = Registry.LocalMachine.OpenSubKey(registryKeyPath, false);
-
+            using (var key = Registry.LocalMachine.OpenSubKey(registryKeyPath, false))
             if (key != null)
             {
                 try
@@ -191,7 +190,7 @@ namespace QuasaRo.Check
             string lAppRootFldr = string.Empty;
             // The v2.0 help viewer key is read from the 32-bit registry view on 64-bit machines.
             string lViewerKeyPath = ((CheckIf64()) ? (@"SOFTWARE\Wow6432Node\Microsoft\Help\v2.0") : (@"SOFTWARE\Microsoft\Help\v2.0"));
-            var key = Registry.LocalMachine.OpenSubKey(lViewerKeyPath, false);
+            using (var key = Registry.LocalMachine.OpenSubKey(lViewerKeyPath, false))
             if (key != null)
             {
                 try
@@ -218,7 +217,7 @@ namespace QuasaRo.Check
             // The v1.0 help viewer key is read from the 32-bit view on 64-bit machines, the same
             // way as for v2.0.
             string lViewerKeyPath = ((CheckIf64()) ? (@"SOFTWARE\Wow6432Node\Microsoft\Help\v1.0") : (@"SOFTWARE\Microsoft\Help\v1.0"));
-            var key = Registry.LocalMachine.OpenSubKey(lViewerKeyPath, false);
+            using (var key = Registry.LocalMachine.OpenSubKey(lViewerKeyPath, false))
             if (key != null)
             {
                 try
@@ -241,7 +240,7 @@ namespace QuasaRo.Check
         {
             string lAppRootFldr = string.Empty;
             string lViewerKeyPath = ((CheckIf64()) ? (@"SOFTWARE\Wow6432Node\Microsoft\Help\v1.0") : (@"SOFTWARE\Microsoft\Help\v1.0"));
-            var key = Registry.LocalMachine.OpenSubKey(lViewerKeyPath, false);
+            using (var key = Registry.LocalMachine.OpenSubKey(lViewerKeyPath, false))
             if (key != null)
             {
                 try
@@ -266,7 +265,7 @@ namespace QuasaRo.Check
         {
             string lAppRootFldr = string.Empty;
             string lViewerKeyPath = ((CheckIf64()) ? (@"SOFTWARE\Wow6432Node\Microsoft\Help\v2.0") : (@"SOFTWARE\Microsoft\Help\v2.0"));
-            var key = Registry.LocalMachine.OpenSubKey(lViewerKeyPath, false);
+            using (var key = Registry.LocalMachine.OpenSubKey(lViewerKeyPath, false))
             if (key != null)
             {
                 try
@@ -376,7 +375,8 @@ namespace QuasaRo.Check
         {
             string isInstalled = string.Empty;
             // Passing an empty machine name to OpenRemoteBaseKey opens the local machine's hive.
-            using (RegistryKey ndpKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+            using (RegistryKey ndpKey = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
                 foreach (string versionKeyName in ndpKey.GetSubKeyNames())
                 {
@@ -384,7 +384,8 @@ namespace QuasaRo.Check
                         continue;
                     // Only subkeys whose names begin with "v3.5" are inspected, and Install must
                     // equal "1" for the version to count; an absent value reads as "".
-                    if (ndpKey.OpenSubKey(versionKeyName).GetValue("Install", "").ToString() == "1")
+                    using (RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName))
+                    if (versionKey.GetValue("Install", "").ToString() == "1")
                     {
                         isInstalled = "Installed";
                         break;
@@ -402,16 +403,18 @@ namespace QuasaRo.Check
         public static string CheckIfNET40Installed()
         {
             string isInstalled = string.Empty;
-            using (RegistryKey ndpKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+            using (RegistryKey ndpKey = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
 
                 foreach (string versionKeyName in ndpKey.GetSubKeyNames())
                 {
-                    // The "v4" prefix matches both "v4" and "v4.0" subkeys, so either one with
-                    // Install equal to "1" counts.
+                    // The "v4" prefix matches both "v4" and "v4.0" subkeys, so either one whose
+                    // Full or Client subkey has Install equal to "1" counts.
                     if (!versionKeyName.StartsWith("v4"))
                         continue;
-                    if (ndpKey.OpenSubKey(versionKeyName).GetValue("Install", "").ToString() == "1")
+                    using (RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName + @"\Full") ?? ndpKey.OpenSubKey(versionKeyName + @"\Client"))
+                    if (versionKey != null && versionKey.GetValue("Install", "").ToString() == "1")
                     {
                         isInstalled = "Installed";
                         break;
@@ -429,28 +432,31 @@ namespace QuasaRo.Check
         public static string CheckIfNET45OrLaterInstalled()
         {
             string isInstalled = string.Empty;
-            using (RegistryKey ndpKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+            using (RegistryKey ndpKey = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
                 foreach (string versionKeyName in ndpKey.GetSubKeyNames())
                 {
                     if (versionKeyName.StartsWith("v4"))
                     {
-                        RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName);
+                        using (RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName))
                         // Only a Full subkey that has a non-empty Release value counts as 4.5 or
                         // later.
                         foreach (string subKeyName in versionKey.GetSubKeyNames())
                         {
                             if (subKeyName == "Full")
                             {
-                                var fullKey = versionKey.OpenSubKey(subKeyName);
-                                var relVal = fullKey == null ? string.Empty : fullKey.GetValue("Release", "").ToString() as string;
-                                if (!string.IsNullOrEmpty(relVal))
+                                using (var fullKey = versionKey.OpenSubKey(subKeyName))
                                 {
-                                    isInstalled = "Installed";
-                                    // This break leaves only the inner loop, so the outer loop
-                                    // keeps scanning other v4 keys; the result is unchanged
-                                    // because it only ever becomes "Installed".
-                                    break;
+                                    var relVal = fullKey == null ? string.Empty : fullKey.GetValue("Release", "").ToString() as string;
+                                    if (!string.IsNullOrEmpty(relVal))
+                                    {
+                                        isInstalled = "Installed";
+                                        // This break leaves only the inner loop, so the outer
+                                        // loop keeps scanning other v4 keys; the result is
+                                        // unchanged because it only ever becomes "Installed".
+                                        break;
+                                    }
                                 }
                             }
                         }

@@ -19,6 +19,12 @@ namespace QuasaRo.Installation
     static class UnZip
     {
         /// <summary>
+        /// The exit and error handlers run on thread-pool threads, so their log lines are added
+        /// one at a time.
+        /// </summary>
+        private static readonly object logLock = new object();
+
+        /// <summary>
         /// This method Unzips the Files
         /// </summary>
         /// <param name="prd">Product whose files are unzipped</param>
@@ -90,7 +96,7 @@ namespace QuasaRo.Installation
             gzip.EnableRaisingEvents = true;
             gzip.Exited += new EventHandler((sender, e) => process_Exited(sender, e, zpfl, cntrs));
             // ErrorDataReceived only fires if stderr is redirected and read, which this start info
-            // does not set up.
+            // does not set up; a failed run is told by its exit code in process_Exited.
             gzip.ErrorDataReceived += new DataReceivedEventHandler((sender, e) => process_ErrorDataReceived(sender, e, zpfl, cntrs));
 
 
@@ -117,13 +123,25 @@ namespace QuasaRo.Installation
 
         private static void process_Exited(object sender, EventArgs e, String zpnm, List<ZipContainer> ctrs)
         {
+            using (Process gzip = (Process)sender)
+            {
+                // 7-Zip exits with a nonzero code when it could not extract the archive.
+                if (gzip.ExitCode != 0)
+                {
+                    process_ErrorDataReceived(sender, e, zpnm, ctrs);
+                    return;
+                }
+            }
             // Containers are matched by ZipName, so two entries with the same archive path would
             // both resolve to the first one.
             ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().Completed = true;
 
             DirectoryOperations.RemoveReadOnly(ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().XPath);
 
-            InstallMessage.InstallLog += Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogUnzippedTo").ToString(), ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().XPath);
+            lock (logLock)
+            {
+                InstallMessage.InstallLog += Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogUnzippedTo").ToString(), ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().XPath);
+            }
         }
 
         private static void process_ErrorDataReceived(object sender, EventArgs e, String zpnm, List<ZipContainer> ctrs)
@@ -132,7 +150,10 @@ namespace QuasaRo.Installation
             ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().Completed = true;
             ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().Error = true;
 
-            InstallMessage.InstallLog += Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogErrUnzippingTo").ToString(), ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().XPath);
+            lock (logLock)
+            {
+                InstallMessage.InstallLog += Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogErrUnzippingTo").ToString(), ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().XPath);
+            }
         }
 
 

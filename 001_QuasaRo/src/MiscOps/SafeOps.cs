@@ -39,10 +39,9 @@ namespace QuasaRo.MiscOps
                         foreach (var item in names)
                         {
                             string ss = item;
-                            // The process name is the file name cut at its first dot.
-                            // "My.Demo.exe" gives "My", so only processes named "My" match, not
-                            // "My.Demo".
-                            string sss = Path.GetFileName(ss).Split('.')[0];
+                            // The process name is the file name without its extension, so
+                            // "My.Demo.exe" gives "My.Demo".
+                            string sss = Path.GetFileNameWithoutExtension(ss);
                             try
                             {
                                 // GetProcessesByName returns an empty array when nothing matches,
@@ -60,6 +59,7 @@ namespace QuasaRo.MiscOps
                                     catch
                                     {
                                     }
+                                    dd.Dispose();
                                 }
                             }
                             catch
@@ -93,7 +93,7 @@ namespace QuasaRo.MiscOps
                     foreach (var item in names)
                     {
                         string ss = item;
-                        string sss = Path.GetFileName(ss).Split('.')[0];
+                        string sss = Path.GetFileNameWithoutExtension(ss);
                         try
                         {
                             Process[] processesByName = Process.GetProcessesByName(sss);
@@ -106,6 +106,7 @@ namespace QuasaRo.MiscOps
                                 catch
                                 {
                                 }
+                                dd.Dispose();
                             }
                         }
                         catch
@@ -135,7 +136,7 @@ namespace QuasaRo.MiscOps
                         foreach (var item in names)
                         {
                             string ss = item;
-                            string sss = Path.GetFileName(ss).Split('.')[0];
+                            string sss = Path.GetFileNameWithoutExtension(ss);
                             try
                             {
                                 Process[] processesByName = Process.GetProcessesByName(sss);
@@ -148,6 +149,7 @@ namespace QuasaRo.MiscOps
                                     catch
                                     {
                                     }
+                                    dd.Dispose();
                                 }
                             }
                             catch

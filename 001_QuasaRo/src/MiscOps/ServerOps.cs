@@ -23,18 +23,24 @@ namespace QuasaRo.MiscOps
         private static string CheckWebInstlReg()
         {
             string keyname = "Software\\" + SafeOps.GetDictionaryValues("DemoInstallerReg");
-            RegistryKey rkey = Registry.CurrentUser.OpenSubKey(keyname, false);
-            // Reads the key's default (unnamed) value.
-            return rkey != null ? rkey.GetValue("").ToString() : CreateUserC1Reg(SafeOps.GetDictionaryValues("DemoInstallerReg"));
+            using (RegistryKey rkey = Registry.CurrentUser.OpenSubKey(keyname, false))
+            {
+                // Reads the key's default (unnamed) value; a key without one gets a new identifier.
+                object guid = rkey?.GetValue("");
+                return guid != null ? guid.ToString() : CreateUserC1Reg(SafeOps.GetDictionaryValues("DemoInstallerReg"));
+            }
         }
         private static string CreateUserC1Reg(string keyval)
         {
             // CreateSubKey opens the key if it already exists, so calling it again does not fail.
-            Registry.CurrentUser.OpenSubKey("Software", true).CreateSubKey(keyval);
-            RegistryKey rkey = Registry.CurrentUser.OpenSubKey("Software\\" + keyval, true);
-            var guid = Guid.NewGuid().ToString();
-            rkey.SetValue("", guid);
-            return guid;
+            using (RegistryKey software = Registry.CurrentUser.OpenSubKey("Software", true))
+            using (software.CreateSubKey(keyval))
+            using (RegistryKey rkey = Registry.CurrentUser.OpenSubKey("Software\\" + keyval, true))
+            {
+                var guid = Guid.NewGuid().ToString();
+                rkey.SetValue("", guid);
+                return guid;
+            }
         }
 
         internal static void SendInfoToServer(bool install, List<ProductDetail> instldprds)

@@ -80,11 +80,12 @@ namespace QuasaRo.MiscOps
 
         internal static XDocument GetSharedDoc()
         {
-            Stream strm = Assembly.GetExecutingAssembly().GetManifestResourceStream("QuasaRo.ASPWijmoSharedDB.xml");
             XDocument pdcxml = null;
+            using (Stream strm = Assembly.GetExecutingAssembly().GetManifestResourceStream("QuasaRo.ASPWijmoSharedDB.xml"))
             if (strm != null)
             {
-                pdcxml = XDocument.Load(new StreamReader(strm));
+                using (StreamReader reader = new StreamReader(strm))
+                    pdcxml = XDocument.Load(reader);
             }
             return pdcxml;
         }
@@ -109,14 +110,16 @@ namespace QuasaRo.MiscOps
                     try
                     {
                         string textToRemove = System.Text.Encoding.UTF8.GetString(System.Text.Encoding.UTF8.GetPreamble());
-                        if (text.StartsWith(textToRemove))
+                        if (text.StartsWith(textToRemove, StringComparison.Ordinal))
                         {
                             text = text.Remove(0, textToRemove.Length);
                         }
                         GlobalProperties.ProductXml = XDocument.Parse(text);
                     }
-                    catch(Exception)
+                    catch(Exception ex)
                     {
+                        LogUpdater.UpdateLogFile("GetProductXml:" + ex.Message, "");
+                        throw;
                     }
                 }
                 else
@@ -132,8 +135,10 @@ namespace QuasaRo.MiscOps
                         }
                         GlobalProperties.ProductXml = XDocument.Parse(File.ReadAllText(localServer));
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        LogUpdater.UpdateLogFile("GetProductXml:" + ex.Message, "");
+                        throw;
                     }
                 }
             }

@@ -42,22 +42,24 @@ namespace QuasaRo.MiscOps
                                 {
                                 }
                             }
-                            FileStream fileStream = new FileStream(outputfilename, FileMode.Create);
-                            int count = 0;
-                            byte[] bigBuffer = new byte[8192];
-                            do
+                            using (FileStream fileStream = new FileStream(outputfilename, FileMode.Create))
                             {
-                                count = strm.Read(bigBuffer, 0, bigBuffer.Length);
-                                if (count > 0)
+                                int count = 0;
+                                byte[] bigBuffer = new byte[8192];
+                                do
                                 {
-                                    fileStream.Write(bigBuffer, 0, count);
-                                }
-                            } while (count == bigBuffer.Length);
-                            if (fileStream != null)
-                            {
-                                fileStream.Close();
-                                fileStream = null;
+                                    count = strm.Read(bigBuffer, 0, bigBuffer.Length);
+                                    if (count > 0)
+                                    {
+                                        fileStream.Write(bigBuffer, 0, count);
+                                    }
+                                } while (count == bigBuffer.Length);
                             }
+                        }
+                        else
+                        {
+                            // No folder to write to: nothing is extracted.
+                            extractionresonse = false;
                         }
                     }
                     catch (Exception ex)
@@ -66,6 +68,11 @@ namespace QuasaRo.MiscOps
                         LogUpdater.UpdateLogFile(ex.Message);
                         extractionresonse = false;
                     }
+                }
+                else
+                {
+                    // No such resource in the assembly: nothing is extracted.
+                    extractionresonse = false;
                 }
                 strm = null;
             }

@@ -166,10 +166,15 @@ namespace QuasaRo.Operations
                 if (Directory.Exists(srcFolder))
                 {
                     // The source is moved, not copied, so it no longer exists afterwards. A
-                    // missing or empty source leaves both folders untouched.
+                    // missing or empty source leaves both folders untouched. With replace, a
+                    // destination that exists already is deleted first.
                     if (Directory.GetDirectories(srcFolder).Count() > 0 || Directory.GetFiles(srcFolder).Count() > 0)
                     {
                         RemoveReadOnly(descFolder);
+                        if (replace)
+                        {
+                            DeleteFolderRecursive(descFolder, true);
+                        }
                         Directory.Move(srcFolder, descFolder);
                     }
 

@@ -29,8 +29,8 @@ namespace QuasaRo.Operations
         private static bool IsNET35Installed()
         {
             bool result = false;
-            using (RegistryKey ndpKey = RegistryKey.OpenRemoteBaseKey(
-                                            RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+            using (RegistryKey ndpKey = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
                 // Subkey names are matched by prefix, so every name that starts with "v3.5"
                 // counts.
@@ -38,14 +38,16 @@ namespace QuasaRo.Operations
                 {
                     if (versionKeyName.StartsWith("v3.5"))
                     {
-                        RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName);
-                        // A missing Install value defaults to an empty string, which is not "1",
-                        // so that version is treated as not installed.
-                        string installString = versionKey.GetValue("Install", "").ToString();
-                        if (installString == "1")
+                        using (RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName))
                         {
-                            result = true;
-                            break;
+                            // A missing Install value defaults to an empty string, which is not
+                            // "1", so that version is treated as not installed.
+                            string installString = versionKey.GetValue("Install", "").ToString();
+                            if (installString == "1")
+                            {
+                                result = true;
+                                break;
+                            }
                         }
                     }
                 }
@@ -56,8 +58,8 @@ namespace QuasaRo.Operations
         private static bool IsNET40Installed()
         {
             bool result = false;
-            using (RegistryKey ndpKey = RegistryKey.OpenRemoteBaseKey(
-                                            RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+            using (RegistryKey ndpKey = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
                 foreach (string versionKeyName in ndpKey.GetSubKeyNames())
                 {
@@ -65,12 +67,16 @@ namespace QuasaRo.Operations
                     // exact version.
                     if (versionKeyName.StartsWith("v4") )
                     {
-                        RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName);
-                        string installString2 = versionKey.GetValue("Install", "").ToString();
-                        if (installString2 == "1")
+                        // 4.x keeps its Install value in the Full or the Client subkey; a key with
+                        // neither counts as not installed.
+                        using (RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName + @"\Full") ?? ndpKey.OpenSubKey(versionKeyName + @"\Client"))
                         {
-                            result = true;
-                            break;
+                            string installString2 = versionKey == null ? "" : versionKey.GetValue("Install", "").ToString();
+                            if (installString2 == "1")
+                            {
+                                result = true;
+                                break;
+                            }
                         }
                     }
                 }
@@ -81,36 +87,41 @@ namespace QuasaRo.Operations
         private static bool IsNET45OrLaterInstalled()
         {
             bool result = false;
-            using (RegistryKey ndpKey = RegistryKey.OpenRemoteBaseKey(
-                                            RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+            using (RegistryKey ndpKey = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
 
                 foreach (string versionKeyName in ndpKey.GetSubKeyNames())
                 {
                     if (versionKeyName.StartsWith("v4") )
                     {
-                        RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName);
-
-
-                        string[] subkeyNames;
-                        subkeyNames = versionKey.GetSubKeyNames();
-
-
-                        // The result becomes true only for a "v4" key that has a "Full" subkey and
-                        // whose own Release value is non-empty. A missing Release reads as "" and
-                        // is skipped.
-                        foreach (string subkeyName in subkeyNames)
+                        using (RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName))
                         {
-                            if (subkeyName == "Full")
-                            {
-                                if (!string.IsNullOrEmpty(versionKey.GetValue("Release", "").ToString()))
-                                {
-                                    result = true;
-                                    // This leaves only the inner loop. The outer loop keeps
-                                    // scanning, but result stays true.
-                                    break;
-                                }
 
+
+                            string[] subkeyNames;
+                            subkeyNames = versionKey.GetSubKeyNames();
+
+
+                            // The result becomes true only for a "v4" key that has a "Full" subkey
+                            // with a non-empty Release value. A missing Release reads as "" and is
+                            // skipped.
+                            foreach (string subkeyName in subkeyNames)
+                            {
+                                if (subkeyName == "Full")
+                                {
+                                    using (RegistryKey fullKey = versionKey.OpenSubKey(subkeyName))
+                                    {
+                                        if (!string.IsNullOrEmpty(fullKey.GetValue("Release", "").ToString()))
+                                        {
+                                            result = true;
+                                            // This leaves only the inner loop. The outer loop keeps
+                                            // scanning, but result stays true.
+                                            break;
+                                        }
+                                    }
+
+                                }
                             }
                         }
                     }

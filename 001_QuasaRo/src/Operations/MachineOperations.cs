@@ -55,8 +55,8 @@ namespace QuasaRo.Operations
         public static string GetPgmFiles()
         {
             // The result depends on GlobalProperties.MachineType being set first. While it is
-            // still Default, the ProgramFiles branch is used.
-            if (GlobalProperties.MachineType == MachineTypeEnum.WinX32)
+            // still Default, the ProgramFiles branch is used; on 64-bit the x86 folder is used.
+            if (GlobalProperties.MachineType == MachineTypeEnum.WinX64)
             {
                 return (Environment.GetEnvironmentVariable("ProgramFiles(x86)"));
             }
@@ -96,8 +96,8 @@ namespace QuasaRo.Operations
         public static string GetSysFolder()
         {
             // Like GetPgmFiles, this depends on GlobalProperties.MachineType having been set
-            // beforehand.
-            if (GlobalProperties.MachineType == MachineTypeEnum.WinX32)
+            // beforehand; on 64-bit the 32-bit system libraries live in SysWOW64.
+            if (GlobalProperties.MachineType == MachineTypeEnum.WinX64)
                 return Path.Combine(GetWinDirPath(), "SysWOW64");
 
             return Path.Combine(GetWinDirPath(), "System32");
@@ -244,20 +244,22 @@ namespace QuasaRo.Operations
             // Performs the same registry test as the private check in FrameWorkVersions, but
             // returns "Installed" or an empty string instead of a bool.
             string val = "";
-            using (RegistryKey ndpKey = RegistryKey.OpenRemoteBaseKey(
-                                        RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+            using (RegistryKey ndpKey = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
 
             {
                 foreach (string versionKeyName in ndpKey.GetSubKeyNames())
                 {
                     if (versionKeyName.StartsWith("v3.5"))
                     {
-                        RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName);
-                        string installString = versionKey.GetValue("Install", "").ToString();
-                        if (installString == "1")
+                        using (RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName))
                         {
-                            val = "Installed";
-                            break;
+                            string installString = versionKey.GetValue("Install", "").ToString();
+                            if (installString == "1")
+                            {
+                                val = "Installed";
+                                break;
+                            }
                         }
                     }
                 }
@@ -275,23 +277,25 @@ namespace QuasaRo.Operations
         public static string CheckIfNET40Installed()
         {
 
-            // Uses the same "v4" prefix and Install == "1" rule, reported as "Installed" or an
-            // empty string.
+            // Uses the same "v4" prefix and the Install == "1" rule on the Full or Client subkey,
+            // reported as "Installed" or an empty string.
             string val = "";
-            using (RegistryKey ndpKey = RegistryKey.OpenRemoteBaseKey(
-                                        RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+            using (RegistryKey ndpKey = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
 
             {
                 foreach (string versionKeyName in ndpKey.GetSubKeyNames())
                 {
                     if (versionKeyName.StartsWith("v4"))
                     {
-                        RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName);
-                        string installString2 = versionKey.GetValue("Install", "").ToString();
-                        if (installString2 == "1")
+                        using (RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName + @"\Full") ?? ndpKey.OpenSubKey(versionKeyName + @"\Client"))
                         {
-                            val = "Installed";
-                            break;
+                            string installString2 = versionKey == null ? "" : versionKey.GetValue("Install", "").ToString();
+                            if (installString2 == "1")
+                            {
+                                val = "Installed";
+                                break;
+                            }
                         }
                     }
                 }
@@ -312,8 +316,8 @@ namespace QuasaRo.Operations
             // Uses the same "Full" subkey and Release rule as IsNET45OrLaterInstalled; an empty
             // string means nothing was found.
             string val = "";
-            using (RegistryKey ndpKey = RegistryKey.OpenRemoteBaseKey(
-                                        RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+            using (RegistryKey ndpKey = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
 
             {
 
@@ -321,23 +325,28 @@ namespace QuasaRo.Operations
                 {
                     if (versionKeyName.StartsWith("v4"))
                     {
-                        RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName);
-
-
-                        string[] subkeyNames;
-                        subkeyNames = versionKey.GetSubKeyNames();
-
-
-                        foreach (string subkeyName in subkeyNames)
+                        using (RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName))
                         {
-                            if (subkeyName == "Full")
-                            {
-                                if (!string.IsNullOrEmpty(versionKey.GetValue("Release", "").ToString()))
-                                {
-                                    val = "Installed";
-                                    break;
-                                }
 
+
+                            string[] subkeyNames;
+                            subkeyNames = versionKey.GetSubKeyNames();
+
+
+                            foreach (string subkeyName in subkeyNames)
+                            {
+                                if (subkeyName == "Full")
+                                {
+                                    using (RegistryKey fullKey = versionKey.OpenSubKey(subkeyName))
+                                    {
+                                        if (!string.IsNullOrEmpty(fullKey.GetValue("Release", "").ToString()))
+                                        {
+                                            val = "Installed";
+                                            break;
+                                        }
+                                    }
+
+                                }
                             }
                         }
                     }

@@ -63,7 +63,7 @@ namespace QuasaRo.Operations
                     CtrlPnlEntry = XmlOperations.GetAnAttrValue(pdt, "ControlPanelEntry"),
                     ThemeClrCode = XmlOperations.GetAnAttrValue(pdt, "ThemeColor"),
                     DispVersion = XmlOperations.GetAnAttrValue(pdt, "Version"),
-                    SizeInMB = float.Parse(XmlOperations.GetAnAttrValue(pdt, "Size")),
+                    SizeInMB = float.Parse(XmlOperations.GetAnAttrValue(pdt, "Size"), System.Globalization.CultureInfo.InvariantCulture),
                     ProgressPnl = XmlOperations.GetAnAttrValue(pdt, "ProgressPanel"),
                     Blurb = XmlOperations.GetXElementValue(XmlOperations.GetChildElementsByName(pdt, "Blurb").FirstOrDefault()),
                     DetetableDirsDetail = deletDetail,

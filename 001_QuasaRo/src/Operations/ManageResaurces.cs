@@ -101,6 +101,7 @@ namespace QuasaRo.Operations
                             DRARITECMessageBox draritecMessageBox = new DRARITECMessageBox("", StringOperations.GetDictionaryValues("SomeInstalledFileRemoved"), MessageBoxButton.OK, "", "");
                             draritecMessageBox.ShowDialog();
                             Application.Current.Shutdown();
+                            break;
                         }
                     }
                 }

@@ -117,11 +117,12 @@ namespace QuasaRo.Operations
             {
                 DirectoryOperations.CreateFolder(System.IO.Path.GetDirectoryName(GlobalProperties.BaseRegistryDetail.DispIcon), false);
 
-                Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("QuasaRo.Resource.FennoNia.ico");
-                FileStream fileStream = new FileStream(GlobalProperties.BaseRegistryDetail.DispIcon, FileMode.CreateNew);
-                for (int i = 0; i < stream.Length; i++)
-                    fileStream.WriteByte((byte)stream.ReadByte());
-                fileStream.Close();
+                using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("QuasaRo.Resource.FennoNia.ico"))
+                using (FileStream fileStream = new FileStream(GlobalProperties.BaseRegistryDetail.DispIcon, FileMode.CreateNew))
+                {
+                    for (int i = 0; i < stream.Length; i++)
+                        fileStream.WriteByte((byte)stream.ReadByte());
+                }
             }
             catch { }
         }
