@@ -105,9 +105,8 @@ namespace ThreadManager
         private void _SharedData_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             ThreadSharedData tsd= sender as ThreadSharedData;
-            String proerty = e.PropertyName;
 
-            switch (proerty)
+            switch (e.PropertyName)
             {
                 case "ThreadException":
                     OnExceptionThrown(this, new ThreadEventArgs() { Value = tsd.ThreadException });
@@ -362,7 +361,7 @@ namespace ThreadManager
                 int id = GetCurrentThreadId();
                 // This takes a fresh snapshot of the process's threads on every call. Single
                 // throws if no thread in that snapshot has the calling thread's id.
-                return (ProcessThread)Process.GetCurrentProcess().Threads.Cast<ProcessThread>().Where(
+                return Process.GetCurrentProcess().Threads.Cast<ProcessThread>().Where(
                     th => th.Id == id).Single();
 
                 // see http://stackoverflow.com/questions/394816/how-to-get-hold-of-the-current-systemdiagnosticsprocessthread-instance

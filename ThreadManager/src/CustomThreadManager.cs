@@ -249,7 +249,7 @@ namespace ThreadManager
                             //add the time of the output
                             ManagerThreadOutput = ManagerThreadOutput + System.DateTime.Now + Environment.NewLine;
                             //add the exception message
-                            ManagerThreadOutput = ManagerThreadOutput + exc.Message + " innerExc: " + innerMessage + Environment.NewLine;
+                            ManagerThreadOutput = ManagerThreadOutput + err;
 
                         }
                         else
@@ -263,7 +263,7 @@ namespace ThreadManager
                         //add the time of the output
                         ManagerThreadOutput = System.DateTime.Now + Environment.NewLine;
                         //add the exception message
-                        ManagerThreadOutput = ManagerThreadOutput + exc.Message + " innerExc: " + innerMessage + Environment.NewLine;
+                        ManagerThreadOutput = ManagerThreadOutput + err;
                     }
                 }
             }
@@ -662,7 +662,6 @@ namespace ThreadManager
                     }
                 }
                 //start threads that are created by user and not managaed by the manager
-                //start threads that are created by the user and which are not managed by the user
                 RunThreadsOfPriority(ThreadPriority.Highest);
                 RunThreadsOfPriority(ThreadPriority.AboveNormal);
                 RunThreadsOfPriority(ThreadPriority.Normal);
