@@ -62,7 +62,7 @@ namespace QuasaRo
             {
                 if (GlobalProperties.IsInstalledExeRunning)
                 {
-                    InstallHead.Text = SafeOps.GetDictionaryValues("ModifyingHeading").ToString();
+                    InstallHead.Text = SafeOps.GetDictionaryValues("ModifyingHeading");
                     try
                     {
                         // Each size is set in its own try, so a failure on the window does not
@@ -208,8 +208,8 @@ namespace QuasaRo
             }
             catch (Exception ex)
             {
-                InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed").ToString() + Environment.NewLine + ex.Message;
-                ProcessCompleted(SafeOps.GetDictionaryValues("C1FailedX").ToString(), false);
+                InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed") + Environment.NewLine + ex.Message;
+                ProcessCompleted(SafeOps.GetDictionaryValues("C1FailedX"), false);
             }
 
             
@@ -236,8 +236,8 @@ namespace QuasaRo
                         }
                         catch (Exception ex)
                         {
-                            InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed").ToString() + Environment.NewLine + ex.Message;
-                            ProcessCompleted(SafeOps.GetDictionaryValues("C1FailedX").ToString(), false);
+                            InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed") + Environment.NewLine + ex.Message;
+                            ProcessCompleted(SafeOps.GetDictionaryValues("C1FailedX"), false);
                         }
                         break;
                     case InstallationType.Repair:
@@ -252,8 +252,8 @@ namespace QuasaRo
                         }
                         catch (Exception ex)
                         {
-                            InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed").ToString() + Environment.NewLine + ex.Message;
-                            ProcessCompleted(SafeOps.GetDictionaryValues("C1FailedRepX").ToString(), true);
+                            InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed") + Environment.NewLine + ex.Message;
+                            ProcessCompleted(SafeOps.GetDictionaryValues("C1FailedRepX"), true);
                         }
                         break;
                     case InstallationType.Uninstall:
@@ -270,8 +270,8 @@ namespace QuasaRo
                         }
                         catch (Exception ex)
                         {
-                            InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed").ToString() + Environment.NewLine + ex.Message;
-                            ProcessCompleted(SafeOps.GetDictionaryValues("C1FailedUnX").ToString(), true);
+                            InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed") + Environment.NewLine + ex.Message;
+                            ProcessCompleted(SafeOps.GetDictionaryValues("C1FailedUnX"), true);
                         }
                         break;
                     // Modify removes installed products that were deselected first, then installs
@@ -294,8 +294,8 @@ namespace QuasaRo
                                 }
                                 catch (Exception ex)
                                 {
-                                    InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed").ToString() + Environment.NewLine + ex.Message;
-                                    ProcessCompleted(SafeOps.GetDictionaryValues("C1FailedModX").ToString(), false);
+                                    InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed") + Environment.NewLine + ex.Message;
+                                    ProcessCompleted(SafeOps.GetDictionaryValues("C1FailedModX"), false);
                                 }
 
                             }
@@ -314,8 +314,8 @@ namespace QuasaRo
                             }
                             catch (Exception ex)
                             {
-                                InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed").ToString() + Environment.NewLine + ex.Message;
-                                ProcessCompleted(SafeOps.GetDictionaryValues("C1FailedModX").ToString(), false);
+                                InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed") + Environment.NewLine + ex.Message;
+                                ProcessCompleted(SafeOps.GetDictionaryValues("C1FailedModX"), false);
                             }
 
                         }
@@ -323,19 +323,19 @@ namespace QuasaRo
                         // When it ran, the completion comes from RunInstallation.
                         if (inprdctcnt + remprdcnt == 0)
                         {
-                            ProcessCompleted(SafeOps.GetDictionaryValues("NoProducts").ToString(), false);
+                            ProcessCompleted(SafeOps.GetDictionaryValues("NoProducts"), false);
                         }
                         if(remprdcnt > 0 && inprdctcnt == 0)
                         {
-                            ProcessCompleted(SafeOps.GetDictionaryValues("UninstCompleteSuccess").ToString(), false);                            
+                            ProcessCompleted(SafeOps.GetDictionaryValues("UninstCompleteSuccess"), false);                            
                         }
                         break;
                 }
             }
             catch (Exception ex)
             {
-                InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed").ToString() + Environment.NewLine + ex.Message;
-                ProcessCompleted(SafeOps.GetDictionaryValues("C1FailedX").ToString(), false);
+                InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed") + Environment.NewLine + ex.Message;
+                ProcessCompleted(SafeOps.GetDictionaryValues("C1FailedX"), false);
             }
 
         }
@@ -452,7 +452,7 @@ namespace QuasaRo
         }
             catch (Exception eeee)
             {
-                InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed").ToString() + Environment.NewLine + eeee.Message;
+                InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed") + Environment.NewLine + eeee.Message;
             }
         }
 
@@ -468,7 +468,7 @@ namespace QuasaRo
             // UpdateProgress reads this flag in modify mode. False shows the uninstall status
             // text, and true (set in RunInstallation) shows the progress tiles.
             GlobalProperties.ModifyInstall = false;
-            LogUpdater.UpdateLogFile(SafeOps.GetDictionaryValues("logUninstallingExisting").ToString());
+            LogUpdater.UpdateLogFile(SafeOps.GetDictionaryValues("logUninstallingExisting"));
             running = true;
             Dispatcher.Invoke(DispatcherPriority.Background, new System.Action(() =>
             {
@@ -488,7 +488,7 @@ namespace QuasaRo
                 foreach (ProductContainers prd in _prdcontainers)
                 {
                     prd.InstallComplete = false;
-                    updatestring += Environment.NewLine + SafeOps.GetDictionaryValues("logUninstStart").ToString() + prd.PrdName;                    
+                    updatestring += Environment.NewLine + SafeOps.GetDictionaryValues("logUninstStart") + prd.PrdName;                    
                     _prdthrds.Add(StartTask(new Action<object>(UninstallProduct), new object[] { prd }));
                 }
                 // Blocks this worker thread until every uninstall thread has ended. Polling every
@@ -505,7 +505,7 @@ namespace QuasaRo
                 }
                 if(_prdcontainers.Any(p => p.ErrorInstalled) && !modification)
                 {
-                    InstallationMessages.InstallationCurrentMessage = SafeOps.GetDictionaryValues("iCNotUninstall").ToString();
+                    InstallationMessages.InstallationCurrentMessage = SafeOps.GetDictionaryValues("iCNotUninstall");
                 }
                 // All() is also true for an empty list. Shared leftovers (cached executables, base
                 // control-panel entry, global shortcuts, root folders, icon) are removed only when
@@ -517,7 +517,7 @@ namespace QuasaRo
                     ShortCutOps.DeleteGlobalShortCuts();
                     DirectoryOperations.DeleteC1RootFolders();
                     ManageShortCuts.RemoveUniversalIcon();
-                    InstallationMessages.InstallationCurrentMessage = SafeOps.GetDictionaryValues("iCUninstCompleteSuccess").ToString();
+                    InstallationMessages.InstallationCurrentMessage = SafeOps.GetDictionaryValues("iCUninstCompleteSuccess");
                 }
                 // In a modify run, worker_DoWork reports completion after the install phase, so
                 // nothing is reported here.
@@ -563,7 +563,7 @@ namespace QuasaRo
             GlobalProperties.ModifyInstall = true;
             // Only Install and Repair add a heading to the log. Uninstall and Modify add an empty
             // string.
-            InstallMessage.InstallLog = InstallMessage.InstallLog + (appProd.TypeOfInstall == InstallationType.Install ? Environment.NewLine + SafeOps.GetDictionaryValues("iLogInstallingProd").ToString() : appProd.TypeOfInstall == InstallationType.Repair ? Environment.NewLine + SafeOps.GetDictionaryValues("iLogRepairingProd").ToString() : "");
+            InstallMessage.InstallLog = InstallMessage.InstallLog + (appProd.TypeOfInstall == InstallationType.Install ? Environment.NewLine + SafeOps.GetDictionaryValues("iLogInstallingProd") : appProd.TypeOfInstall == InstallationType.Repair ? Environment.NewLine + SafeOps.GetDictionaryValues("iLogRepairingProd") : "");
             
             running = true;
             Dispatcher.Invoke(DispatcherPriority.Background, new System.Action(() =>
@@ -587,14 +587,14 @@ namespace QuasaRo
                     GlobalProperties.CurrentStep++;
                     foreach (ProductContainers prds in _prdcontainers)
                     {
-                        GlobalProperties.UpdateMessenger(prds, SafeOps.GetDictionaryValues("umKeyQueued").ToString(), false);
+                        GlobalProperties.UpdateMessenger(prds, SafeOps.GetDictionaryValues("umKeyQueued"), false);
                     }
                     DirectoryOperations.KillExplorerProcesses();
                     _prdthrds = new List<CustomThread>();
                     foreach (ProductContainers prd in _prdcontainers)
                     {
                         prd.InstallComplete = false;
-                        updatestring += Environment.NewLine + SafeOps.GetDictionaryValues("iLogInstallingProd").ToString() + prd.PrdName;
+                        updatestring += Environment.NewLine + SafeOps.GetDictionaryValues("iLogInstallingProd") + prd.PrdName;
                         _prdthrds.Add(StartTask(new Action<object>(InstallProduct), new object[] { prd }));
                         Thread.Sleep(5000);
                         // Waits until at most one worker is in the Running state before the next
@@ -621,7 +621,7 @@ namespace QuasaRo
                     // branch reports the install as failed.
                     if (_prdcontainers.All(p => p.ErrorInstalled))
                     {
-                        ProcessCompleted(SafeOps.GetDictionaryValues("InstCompleteFailed").ToString(), true);
+                        ProcessCompleted(SafeOps.GetDictionaryValues("InstCompleteFailed"), true);
                     }
                     else
                     {
@@ -642,7 +642,7 @@ namespace QuasaRo
                         }
                         foreach (ProductContainers prd in _prdcontainers)
                         {
-                            InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogInstalledSuccess").ToString() + prd.PrdName;                            
+                            InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogInstalledSuccess") + prd.PrdName;                            
                         }
                         // The completion message is whatever error message was recorded, which may
                         // be empty when every product succeeded.
@@ -656,9 +656,9 @@ namespace QuasaRo
             }
             catch (Exception ex)
             {
-                LogUpdater.UpdateLogFile(SafeOps.GetDictionaryValues("logC1Failed").ToString());
+                LogUpdater.UpdateLogFile(SafeOps.GetDictionaryValues("logC1Failed"));
                 LogUpdater.UpdateLogFile(ex.Message);
-                ProcessCompleted(SafeOps.GetDictionaryValues("InstallationFailed").ToString(), true);
+                ProcessCompleted(SafeOps.GetDictionaryValues("InstallationFailed"), true);
             }
             running = false;
         }
@@ -706,7 +706,7 @@ namespace QuasaRo
             Backup.DeleteBackUpDirs(prd, ref updatestatues);
             if (!prd.ErrorInstalled)
             {
-                GlobalProperties.UpdateMessenger(prd, SafeOps.GetDictionaryValues("umInstallationComplete").ToString(), true);                
+                GlobalProperties.UpdateMessenger(prd, SafeOps.GetDictionaryValues("umInstallationComplete"), true);                
             }
             // Set even on failure. ErrorInstalled, not this flag, records the outcome.
             prd.InstallComplete = true;
@@ -846,7 +846,7 @@ namespace QuasaRo
         {
             // Each run starts from empty lists. With install false, both lists stay empty.
             GlobalProperties.Messenger.Clear();
-            InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogGettingProds").ToString();
+            InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogGettingProds");
             _prdcontainers.Clear();
             Dispatcher.Invoke(DispatcherPriority.Background, new System.Action(() =>
             {

@@ -292,24 +292,24 @@ namespace QuasaRo.Check
             // Windows 8 ("6.2") and 8.1 ("6.3") share the ProgramData Start Menu location.
             if (winVersion == "6.3" || winVersion=="6.2")
             {
-                LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logStartMenu8.1").ToString(), Path.Combine(@"C:\ProgramData\Microsoft\Windows\Start Menu\Programs", GlobalProperties.ProductName)));
+                LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logStartMenu8.1"), Path.Combine(@"C:\ProgramData\Microsoft\Windows\Start Menu\Programs", GlobalProperties.ProductName)));
                 return Path.Combine(@"C:\ProgramData\Microsoft\Windows\Start Menu\Programs", GlobalProperties.ProductName);                
             }
             else if (winVersion == "5.1" || winVersion=="5.2") //winXP or win2003
             {
-                LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logStartMenuXP").ToString(), Path.Combine(@"C:\Documents and Settings\All Users\Start Menu", GlobalProperties.ProductName)));
+                LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logStartMenuXP"), Path.Combine(@"C:\Documents and Settings\All Users\Start Menu", GlobalProperties.ProductName)));
                 return Path.Combine(@"C:\Documents and Settings\All Users\Start Menu", GlobalProperties.ProductName);                
             }
             else if (winVersion=="6.1")
             {
-                LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logStartMenu7").ToString(), Path.Combine(@"C:\ProgramData\Microsoft\Windows\Start Menu\Programs", GlobalProperties.ProductName)));
+                LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logStartMenu7"), Path.Combine(@"C:\ProgramData\Microsoft\Windows\Start Menu\Programs", GlobalProperties.ProductName)));
                 return Path.Combine(@"C:\ProgramData\Microsoft\Windows\Start Menu\Programs", GlobalProperties.ProductName);                
             }
             else
             {
                 // For versions not listed, the ProgramData layout is used, and the unrecognised
                 // version is passed to the log message.
-                LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logStartMenuUnknown").ToString(), winVersion, Path.Combine(@"C:\ProgramData\Microsoft\Windows\Start Menu\Programs", GlobalProperties.ProductName)));
+                LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logStartMenuUnknown"), winVersion, Path.Combine(@"C:\ProgramData\Microsoft\Windows\Start Menu\Programs", GlobalProperties.ProductName)));
                 return Path.Combine(@"C:\ProgramData\Microsoft\Windows\Start Menu\Programs", GlobalProperties.ProductName);                
             }            
         }

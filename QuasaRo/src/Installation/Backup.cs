@@ -15,10 +15,10 @@ namespace QuasaRo.Installation
     {
         public static void BackUpFolders(ProductContainers prdcntr, ref Dictionary<string, string> updatestatus)
         {
-            Global.GlobalProperties.UpdateMessenger(prdcntr, MiscOps.SafeOps.GetDictionaryValues("umBackingUpDir").ToString(), false);
+            Global.GlobalProperties.UpdateMessenger(prdcntr, MiscOps.SafeOps.GetDictionaryValues("umBackingUpDir"), false);
             if (!updatestatus.ContainsKey("BackUp" + prdcntr.PrdName))
             {
-                updatestatus.Add("BackUp" + prdcntr.PrdName, string.Format(MiscOps.SafeOps.GetDictionaryValues("usBackingUpDirFor").ToString(), prdcntr.PrdName));
+                updatestatus.Add("BackUp" + prdcntr.PrdName, string.Format(MiscOps.SafeOps.GetDictionaryValues("usBackingUpDirFor"), prdcntr.PrdName));
             }
             LogContainer lc = new LogContainer() { Done = false, name = "BackUp" + prdcntr.PrdName, updtstatue = updatestatus };
             LogUpdater.Update(lc);
@@ -47,12 +47,12 @@ namespace QuasaRo.Installation
                     if (!revert)
                     {
                        status = Rename(val, newval);
-                       InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + string.Format(SafeOps.GetDictionaryValues("iLogRenamingX2Y").ToString(), val, newval, status.ToString());
+                       InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + string.Format(SafeOps.GetDictionaryValues("iLogRenamingX2Y"), val, newval, status.ToString());
                     }
                     else
                     {
                         status = Rename(newval, val);
-                        InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + string.Format(SafeOps.GetDictionaryValues("iLogRenamingX2Y").ToString(), newval, val, status.ToString());
+                        InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + string.Format(SafeOps.GetDictionaryValues("iLogRenamingX2Y"), newval, val, status.ToString());
                     }
                     if (status == false)
                     {
@@ -89,7 +89,7 @@ namespace QuasaRo.Installation
                 {
                     if (!updatestatus.ContainsKey("XBckUp" + cntr.PrdName))
                     {
-                        updatestatus.Add("XBckUp" + cntr.PrdName, string.Format(MiscOps.SafeOps.GetDictionaryValues("usDelBackUpDirFor").ToString(), cntr.PrdName));
+                        updatestatus.Add("XBckUp" + cntr.PrdName, string.Format(MiscOps.SafeOps.GetDictionaryValues("usDelBackUpDirFor"), cntr.PrdName));
                     }
                     LogContainer lc = new LogContainer() { Done = false, name = "XBckUp" + cntr.PrdName, updtstatue = updatestatus };
                     LogUpdater.Update(lc);
@@ -104,7 +104,7 @@ namespace QuasaRo.Installation
 
         internal static void DeleteBackUpDirs(ProductContainers cntr, ref Dictionary<string, string> updatestatus)
         {
-            Global.GlobalProperties.UpdateMessenger(cntr, MiscOps.SafeOps.GetDictionaryValues("umDelBackUpDir").ToString(), false);
+            Global.GlobalProperties.UpdateMessenger(cntr, MiscOps.SafeOps.GetDictionaryValues("umDelBackUpDir"), false);
             try
             {
                 XElement node = XmlOps.GetProductNode(cntr.PrdName);
@@ -112,7 +112,7 @@ namespace QuasaRo.Installation
                 {
                     if (!updatestatus.ContainsKey("XBckUp" + cntr.PrdName))
                     {
-                        updatestatus.Add("XBckUp" + cntr.PrdName, string.Format(MiscOps.SafeOps.GetDictionaryValues("usDelBackUpDirFor").ToString(), cntr.PrdName));
+                        updatestatus.Add("XBckUp" + cntr.PrdName, string.Format(MiscOps.SafeOps.GetDictionaryValues("usDelBackUpDirFor"), cntr.PrdName));
                     }
                     LogContainer lc = new LogContainer() { Done = false, name = "XBckUp" + cntr.PrdName, updtstatue = updatestatus };
                     LogUpdater.Update(lc);
@@ -122,11 +122,11 @@ namespace QuasaRo.Installation
                     }
                     lc.Done = true;
                 }
-                Global.GlobalProperties.UpdateMessenger(cntr, MiscOps.SafeOps.GetDictionaryValues("umDeletedBackUpDir").ToString(), false);
+                Global.GlobalProperties.UpdateMessenger(cntr, MiscOps.SafeOps.GetDictionaryValues("umDeletedBackUpDir"), false);
             }
             catch (Exception ex)
             {
-                LogUpdater.UpdateLogFile(MiscOps.SafeOps.GetDictionaryValues("logError").ToString() + ex.Message);
+                LogUpdater.UpdateLogFile(MiscOps.SafeOps.GetDictionaryValues("logError") + ex.Message);
             }
         }
     }

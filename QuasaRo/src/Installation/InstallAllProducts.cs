@@ -43,31 +43,31 @@ namespace QuasaRo.Installation
             // install is false.
             if (prdcn.ToBeInstalled)
             {
-                LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logBackUpDirFor").ToString(), prdcn.PrdName));
+                LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logBackUpDirFor"), prdcn.PrdName));
 
                 // With install false, only the backup runs and the method returns true for a
                 // product marked for install.
                 if (install)
                 {
-                    LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logRootDirFor").ToString(), prdcn.PrdName));
+                    LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logRootDirFor"), prdcn.PrdName));
 
                     #region Create and get Roots
                     // Create the root directories for this product.
                     if (!prdcn.DirLocation.All(dir => DirectoryOperations.CreateFolder(dir)))
                     {
-                        LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logNotRootDirFor").ToString(), prdcn.PrdName));
+                        LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logNotRootDirFor"), prdcn.PrdName));
                         return false;
                     }
                     #endregion
 
-                    LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logXtractResFor").ToString(), prdcn.PrdName));
+                    LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logXtractResFor"), prdcn.PrdName));
                     // Perform the next operation if the current operation was successful
                     if (!Xtraction.ExtractResourcesForProduct(prdcn.PrdName, temploc, ref updatestatus))
                     {
                         // The step counter is advanced here only on extraction failure; on success
                         // it is advanced inside the unzip call.
                         GlobalProperties.CurrentStep++;
-                        LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logNotXtractResFor").ToString(), prdcn.PrdName));
+                        LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logNotXtractResFor"), prdcn.PrdName));
                         return false;
                     }
 
@@ -85,12 +85,12 @@ namespace QuasaRo.Installation
                     GetZipsToUnzip(prdcn, temploc, false);
 
                     // Perform the next operation if the current operation was successful
-                    LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logUnzipFileFor").ToString(), prdcn.PrdName));
+                    LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logUnzipFileFor"), prdcn.PrdName));
                     // The bundled 7za.exe is expected in the same temp folder the archives were
                     // extracted to.
                     if (!UnZip.UnZipFiles(prdcn, ref updatestatus, Path.Combine(temploc, "7za.exe")))
                     {
-                        LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logNotUnzipFileFor").ToString(), prdcn.PrdName));
+                        LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logNotUnzipFileFor"), prdcn.PrdName));
                         return false;
                     }
 
@@ -105,7 +105,7 @@ namespace QuasaRo.Installation
                     // after it is not checked.
                     if (!ShortCutOps.CreateShortCuts(prdcn, shortcutIconPath, ref updatestatus))
                     {
-                        LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logNotCreateShrtctFor").ToString(), prdcn.PrdName));
+                        LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logNotCreateShrtctFor"), prdcn.PrdName));
                         return false;
                     }
 
@@ -128,7 +128,7 @@ namespace QuasaRo.Installation
             }
             else
             {
-                LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logBackUpDirFor").ToString(), prdcn.PrdName) + SafeOps.GetDictionaryValues("logKeyFailure").ToString());
+                LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logBackUpDirFor"), prdcn.PrdName) + SafeOps.GetDictionaryValues("logKeyFailure"));
                 return false;
 
             }
@@ -148,9 +148,9 @@ namespace QuasaRo.Installation
         {
             // Builds the product's zip list from its extract nodes in the product XML and stores
             // it on the product.
-            GlobalProperties.UpdateMessenger(prd, SafeOps.GetDictionaryValues("umListingResources").ToString());
+            GlobalProperties.UpdateMessenger(prd, SafeOps.GetDictionaryValues("umListingResources"));
 
-            InstallMessage.InstallLog += Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogGettingResources").ToString(), prd.PrdName);
+            InstallMessage.InstallLog += Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogGettingResources"), prd.PrdName);
 
             List<ZipContainer> zipContainers = new List<ZipContainer>();
 
@@ -206,7 +206,7 @@ namespace QuasaRo.Installation
                 prd.ZipContainers = zipContainers;
             }
 
-            InstallMessage.InstallLog += Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogGotResources").ToString(), prd.PrdName);
+            InstallMessage.InstallLog += Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogGotResources"), prd.PrdName);
         }
 
       

@@ -31,7 +31,7 @@ namespace QuasaRo.Installation
         /// Returns true if the process was a success.
         internal static Boolean UnZipFiles(ProductContainers prd, ref Dictionary<String, String> updatestatus, String zpexe, Boolean autooverwrite = false)
         {
-            GlobalProperties.UpdateMessenger(prd, SafeOps.GetDictionaryValues("umUnzipping").ToString());
+            GlobalProperties.UpdateMessenger(prd, SafeOps.GetDictionaryValues("umUnzipping"));
 
 
             #region Update status
@@ -40,7 +40,7 @@ namespace QuasaRo.Installation
             // the first message.
             if (!updatestatus.ContainsKey("Inst" + prd.PrdName))
             {
-                updatestatus.Add("Inst" + prd.PrdName, String.Format(SafeOps.GetDictionaryValues("usKeyInstalling").ToString(), prd.PrdName));
+                updatestatus.Add("Inst" + prd.PrdName, String.Format(SafeOps.GetDictionaryValues("usKeyInstalling"), prd.PrdName));
             }
             LogContainer lc = new LogContainer()
             {
@@ -57,7 +57,7 @@ namespace QuasaRo.Installation
 
             foreach (ZipContainer zc in prd.ZipContainers)
             {
-                InstallMessage.InstallLog+= Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogUnzippingTo").ToString(), zc.XPath); 
+                InstallMessage.InstallLog+= Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogUnzippingTo"), zc.XPath); 
 
 
                 // Each archive starts at once without waiting, so all 7-Zip processes for the
@@ -89,7 +89,7 @@ namespace QuasaRo.Installation
 
         public static void Run7Zip(String zpfl, String outloc, String svnzpexe, List<ZipContainer> cntrs, Boolean autooverwrite = false)
         {
-            LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logUnzippingTo").ToString(), outloc));
+            LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logUnzippingTo"), outloc));
 
             Process gzip = new Process();
             // Needed so the Exited event is raised at all.
@@ -140,7 +140,7 @@ namespace QuasaRo.Installation
 
             lock (logLock)
             {
-                InstallMessage.InstallLog += Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogUnzippedTo").ToString(), ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().XPath);
+                InstallMessage.InstallLog += Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogUnzippedTo"), ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().XPath);
             }
         }
 
@@ -152,7 +152,7 @@ namespace QuasaRo.Installation
 
             lock (logLock)
             {
-                InstallMessage.InstallLog += Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogErrUnzippingTo").ToString(), ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().XPath);
+                InstallMessage.InstallLog += Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogErrUnzippingTo"), ctrs.Where(c => c.ZipName == zpnm).FirstOrDefault().XPath);
             }
         }
 

@@ -20,18 +20,18 @@ namespace QuasaRo.MiscOps
         /// </summary>
         public static bool CreateShortCuts(ProductContainers prdct, string iconpath, ref Dictionary<string, string> updatestatus)
         {
-            GlobalProperties.UpdateMessenger(prdct, SafeOps.GetDictionaryValues("umCreatingShortcuts").ToString(), false);
+            GlobalProperties.UpdateMessenger(prdct, SafeOps.GetDictionaryValues("umCreatingShortcuts"), false);
             VSVersions vsvers = new VSVersions();
 
 
             // The status entry is added once, so repeated runs for the same product reuse it.
             if (!updatestatus.ContainsKey("Sht" + prdct.PrdName))
             {
-                updatestatus.Add("Sht" + prdct.PrdName, string.Format(SafeOps.GetDictionaryValues("usCreatingShortcutsFor").ToString(), prdct.PrdName));
+                updatestatus.Add("Sht" + prdct.PrdName, string.Format(SafeOps.GetDictionaryValues("usCreatingShortcutsFor"), prdct.PrdName));
             }
             LogContainer shrtc = new LogContainer() { Done = false, name = "Sht" + prdct.PrdName, updtstatue = updatestatus };
             LogUpdater.Update(shrtc);
-            InstallationMessages.InstallationCurrentMessage = string.Format(SafeOps.GetDictionaryValues("iCCreatingShortcutsFor").ToString(), prdct.PrdName);
+            InstallationMessages.InstallationCurrentMessage = string.Format(SafeOps.GetDictionaryValues("iCCreatingShortcutsFor"), prdct.PrdName);
 
 
 
@@ -159,7 +159,7 @@ namespace QuasaRo.MiscOps
         /// </summary>
         public static void CreateShortcut(string shortcutName, string shortcutPath, string targetFileLocation, string args, string wrkdr, string icon)
         {
-            InstallMessage.InstallLog += Environment.NewLine + SafeOps.GetDictionaryValues("iLogCreatingShortcut").ToString() + Path.Combine(shortcutPath, shortcutName + ".lnk");
+            InstallMessage.InstallLog += Environment.NewLine + SafeOps.GetDictionaryValues("iLogCreatingShortcut") + Path.Combine(shortcutPath, shortcutName + ".lnk");
             if (Directory.Exists(shortcutPath) == false)
             {
                 Directory.CreateDirectory(shortcutPath);
@@ -203,13 +203,13 @@ namespace QuasaRo.MiscOps
                         t.InvokeMember("IconLocation", BindingFlags.SetProperty, null, shortcut, new object[] { icon });
                     }
                     t.InvokeMember("Save", BindingFlags.InvokeMethod, null, shortcut, null);
-                    InstallMessage.InstallLog += Environment.NewLine + SafeOps.GetDictionaryValues("iLogCreatedShortcut").ToString() + Path.Combine(shortcutPath, shortcutName + ".lnk");
+                    InstallMessage.InstallLog += Environment.NewLine + SafeOps.GetDictionaryValues("iLogCreatedShortcut") + Path.Combine(shortcutPath, shortcutName + ".lnk");
 
                 }
                 catch
                 {
                     // Any failure while setting properties or saving is logged, not thrown.
-                    InstallMessage.InstallLog += Environment.NewLine + SafeOps.GetDictionaryValues("iLogNotCreateShortcut").ToString() + Path.Combine(shortcutPath, shortcutName + ".lnk");
+                    InstallMessage.InstallLog += Environment.NewLine + SafeOps.GetDictionaryValues("iLogNotCreateShortcut") + Path.Combine(shortcutPath, shortcutName + ".lnk");
                 }
                 finally
                 {

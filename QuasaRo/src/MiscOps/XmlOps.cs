@@ -99,7 +99,7 @@ namespace QuasaRo.MiscOps
                 {
                     try
                     {
-                        LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logReadingPxFrom").ToString(), GlobalProperties.BaseUrl));
+                        LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logReadingPxFrom"), GlobalProperties.BaseUrl));
                     }
                     catch 
                     {                    
@@ -128,7 +128,7 @@ namespace QuasaRo.MiscOps
                     {
                         try
                         {
-                            LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logReadingPxFrom").ToString(), localServer));
+                            LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logReadingPxFrom"), localServer));
                         }
                         catch 
                         {                         

@@ -18,7 +18,7 @@ namespace QuasaRo.MiscOps
         internal static bool ExtractResourceByName(string dir, string rnm, string outrnm = "", bool win = true)
         {
 
-            LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logXtractingingX2Y").ToString(), rnm, dir));
+            LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logXtractingingX2Y"), rnm, dir));
                
             bool extractionresonse = true;
             if (win) //for windows resource 
@@ -64,7 +64,7 @@ namespace QuasaRo.MiscOps
                     }
                     catch (Exception ex)
                     {
-                        LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logNotXtractingingX2Y").ToString(), rnm, dir));
+                        LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logNotXtractingingX2Y"), rnm, dir));
                         LogUpdater.UpdateLogFile(ex.Message);
                         extractionresonse = false;
                     }
@@ -97,18 +97,18 @@ namespace QuasaRo.MiscOps
         {
             if (!updatestatus.ContainsKey("XCmnRsrc"))
             {
-                updatestatus.Add("XCmnRsrc", SafeOps.GetDictionaryValues("usXtractingCommonResource").ToString());
+                updatestatus.Add("XCmnRsrc", SafeOps.GetDictionaryValues("usXtractingCommonResource"));
             }
             LogContainer lc = new LogContainer() { Done = false, name = "XCmnRsrc", updtstatue = updatestatus };
             LogUpdater.Update(lc);
             bool purlog = true;
             if (!ExtractResourceByName(temploc, "QuasaRo._7zip.7za.exe", "7za.exe"))
             {
-                throw new Exception(SafeOps.GetDictionaryValues("geNotXtractUnzipper").ToString());
+                throw new Exception(SafeOps.GetDictionaryValues("geNotXtractUnzipper"));
             }
             if (!ExtractResourceByName(temploc, "QuasaRo.Product.C1Icons.7z", "Icons.7z"))
             {
-                throw new Exception(SafeOps.GetDictionaryValues("geNotXtractIcons").ToString());
+                throw new Exception(SafeOps.GetDictionaryValues("geNotXtractIcons"));
             }
             lc.Done = true;
             return purlog;
@@ -116,10 +116,10 @@ namespace QuasaRo.MiscOps
 
         internal static bool ExtractResourcesForProduct(string pname, string tmploc, ref Dictionary<string, string> updatestatus)
         {
-            GlobalProperties.UpdateMessenger(new ProductContainers() { PrdName = pname }, SafeOps.GetDictionaryValues("umKeyDownloading").ToString(), false);
+            GlobalProperties.UpdateMessenger(new ProductContainers() { PrdName = pname }, SafeOps.GetDictionaryValues("umKeyDownloading"), false);
             if (!updatestatus.ContainsKey("Xtrct" + pname))
             {
-                updatestatus.Add("Xtrct" + pname, SafeOps.GetDictionaryValues("usKeyDownloading").ToString() + pname);
+                updatestatus.Add("Xtrct" + pname, SafeOps.GetDictionaryValues("usKeyDownloading") + pname);
             }
             LogContainer lc = new LogContainer() { Done = false, name = "Xtrct" + pname, updtstatue = updatestatus };
             LogUpdater.Update(lc);
@@ -131,7 +131,7 @@ namespace QuasaRo.MiscOps
                     InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogXtractingRes") + elem.Attribute("value").Value;
                     if (!ExtractResourceByName(tmploc, elem.Attribute("value").Value, "", false))
                     {
-                        InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogNotXtractRes").ToString() + elem.Attribute("value").Value;
+                        InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogNotXtractRes") + elem.Attribute("value").Value;
                         lc.Done = true;
                         return false;
                     }
