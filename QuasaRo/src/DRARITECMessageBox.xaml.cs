@@ -167,7 +167,7 @@ namespace QuasaRo
 		/// <summary>
 		/// 弹出窗体Title
 		/// </summary>
-		public string Title
+		public new string Title
 		{
 			get { return MessageBoxTitle.Text; }
 			set { MessageBoxTitle.Text = value; }

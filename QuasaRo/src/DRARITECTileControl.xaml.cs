@@ -184,7 +184,7 @@ namespace QuasaRo
                 // The entry's modify and uninstall paths start this copy.
                 if (!GlobalProperties.IsInstalledExeRunning)
                 {
-                    string exePath = DirectoryOperations.GetCurrentDir();
+                    string exePath = DirectoryOperations.GetExePath();
                     DirectoryOperations.CreateFolder(GlobalProperties.PkCache, false);
                     File.Copy(exePath, GlobalProperties.PkCache + "\\" + Path.GetFileName(exePath), true);
                 }

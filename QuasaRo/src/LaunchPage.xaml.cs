@@ -83,12 +83,12 @@ namespace QuasaRo
             // Not inside a try, so an error while building tiles escapes the constructor.
             LoadTiles();
 
-            // DeleteDir and SendInfo share one try, so a deletion failure also skips the report.
+            // The deletion and SendInfo share one try, so a deletion failure also skips the report.
             // Errors from either are swallowed.
             try
             {
                 DirectoryOperations.DeleteFolderRecursive(dir, true);
-                // InstalledProductList is called again here rather than reusing the list LoadTiles
+                // The installed products are listed again here rather than reusing the list LoadTiles
                 // read.
                 ServerOps.SendInfo(GlobalProperties.ListOfProducts.Where(p => p.IsAlreadyInstalles).ToList(), true);
             }

@@ -44,7 +44,7 @@ namespace QuasaRo
         string updatestring = "";
         private StringBuilder _log;
         private bool foruninstall;
-        Dictionary<string, string> updatestatues = new Dictionary<string, string>();
+        Dictionary<string, string> updatestatus = new Dictionary<string, string>();
         List<bool> uninstallflag = new List<bool>();
         string uninstallstatustext = "";
         public StringBuilder Log
@@ -440,7 +440,7 @@ namespace QuasaRo
                                 }
                             }
                         }
-                        catch (Exception ex) { }
+                        catch (Exception) { }
                         // Runs on the UI thread once per messenger per tick.
                         LogUpdater.WriteLog();
                     }
@@ -450,9 +450,9 @@ namespace QuasaRo
                 Thread.Sleep(500);
             }
         }
-            catch (Exception eeee)
+            catch (Exception ex)
             {
-                InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed") + Environment.NewLine + eeee.Message;
+                InstallMessage.InstallLog = InstallMessage.InstallLog + Environment.NewLine + SafeOps.GetDictionaryValues("iLogC1Failed") + Environment.NewLine + ex.Message;
             }
         }
 
@@ -478,7 +478,7 @@ namespace QuasaRo
             // first ticks may find no messengers.
             currentth = StartTask(new Action<object>(UpdateProgress), new object[1]);
             GetProductsToUse(true);            
-            if (Xtraction.XtractCommonResources(_xtractdir, ref updatestatues, false))
+            if (Xtraction.XtractCommonResources(_xtractdir, ref updatestatus, false))
             {
                 DirectoryOperations.KillExplorerProcesses();
                 _prdthrds = new List<CustomThread>();
@@ -548,7 +548,7 @@ namespace QuasaRo
                             catch { }
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
 
                     }
@@ -581,7 +581,7 @@ namespace QuasaRo
             ManageShortCuts.SaveUniversalIcon();
             try
             {
-                if (Xtraction.XtractCommonResources(_xtractdir, ref updatestatues, modification))
+                if (Xtraction.XtractCommonResources(_xtractdir, ref updatestatus, modification))
                 {
                     // One step after the common resources are extracted. CopyExe adds another.
                     GlobalProperties.CurrentStep++;
@@ -671,7 +671,7 @@ namespace QuasaRo
             SafeOps.SafeClose(prd.ExesLocation);
 
             // The same routine that installs is used here, with the last argument false.
-            if (!InstallAllProducts.InstallProducts(prd, _xtractdir, ref updatestatues, false))
+            if (!InstallAllProducts.InstallProducts(prd, _xtractdir, ref updatestatus, false))
             {
                 // A failed product is flagged so that its registry entries are kept and it is left
                 // out of the size update.
@@ -681,7 +681,7 @@ namespace QuasaRo
             
             // Backup directories are deleted whether or not the removal succeeded, after any
             // rename on failure.
-            Backup.DeleteBackUpDirs(prd, ref updatestatues);
+            Backup.DeleteBackUpDirs(prd, ref updatestatus);
             if (!prd.ErrorInstalled)
             {
                 ManageRegistry.RemoveProductRegistry(prd);
@@ -697,13 +697,13 @@ namespace QuasaRo
             SafeOps.SafeRemove(prd.DirLocation);
 
             LogUpdater.UpdateLogFile(SafeOps.GetDictionaryValues("logInstallingProd") + prd.PrdName);
-            if (!InstallAllProducts.InstallProducts(prd, _xtractdir, ref updatestatues, true))
+            if (!InstallAllProducts.InstallProducts(prd, _xtractdir, ref updatestatus, true))
             {
                 Backup.RenameFolders(prd, false, true);
                 prd.ErrorInstalled = true;
             }
             
-            Backup.DeleteBackUpDirs(prd, ref updatestatues);
+            Backup.DeleteBackUpDirs(prd, ref updatestatus);
             if (!prd.ErrorInstalled)
             {
                 GlobalProperties.UpdateMessenger(prd, SafeOps.GetDictionaryValues("umInstallationComplete"), true);                
@@ -718,8 +718,7 @@ namespace QuasaRo
             {
                 // Adds up the logical processors of every Win32_Processor instance (one a
                 // socket), which is the n used for the affinity mask.
-                int count = processors.Cast<ManagementBaseObject>().Sum(p => Convert.ToInt32(p["NumberOfLogicalProcessors"]));
-                return count;
+                return processors.Cast<ManagementBaseObject>().Sum(p => Convert.ToInt32(p["NumberOfLogicalProcessors"]));
             }
         }
         /// <summary>

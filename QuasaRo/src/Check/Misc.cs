@@ -161,8 +161,7 @@ namespace QuasaRo.Check
         /// </summary>
         public static string GetWinDirPath()
         {
-            var winDirPath= Environment.GetEnvironmentVariable("windir");            
-            return winDirPath;
+            return Environment.GetEnvironmentVariable("windir");
         }
 
         /// <summary>
@@ -448,7 +447,7 @@ namespace QuasaRo.Check
                             {
                                 using (var fullKey = versionKey.OpenSubKey(subKeyName))
                                 {
-                                    var relVal = fullKey == null ? string.Empty : fullKey.GetValue("Release", "").ToString() as string;
+                                    var relVal = fullKey == null ? string.Empty : fullKey.GetValue("Release", "").ToString();
                                     if (!string.IsNullOrEmpty(relVal))
                                     {
                                         isInstalled = "Installed";

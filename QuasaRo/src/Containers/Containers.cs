@@ -154,14 +154,14 @@ namespace QuasaRo.Containers
     }
 
     /// <summary>
-    /// One step of an install or uninstall in the log: its status line is updtstatue[name], and
+    /// One step of an install or uninstall in the log: its status line is updatestatus[name], and
     /// Done is set when the step ends.
     /// </summary>
     public class LogContainer
     {
         public Boolean Done { get; set; }
         public String name { get; set; }
-        public Dictionary<String, String> updtstatue { get; set; }
+        public Dictionary<String, String> updatestatus { get; set; }
     }
 
     /// <summary>

@@ -73,7 +73,7 @@ namespace QuasaRo.Controls
                 // so the tile is never shown.
                 _draritecTileCards.Where(card => card.CardTitle.Text == newTile.Group).FirstOrDefault().MainPanel.Children.Add(newTile);
             }
-            catch (Exception e)
+            catch (Exception)
             { 
                 
             }

@@ -70,26 +70,26 @@ namespace QuasaRo.Controls
                 // Tiles whose group has no card are dropped without notice.
                 _draritecTileCards.Where(card => card.CardTitle.Text == newTile.Group).FirstOrDefault().MainPanel.Children.Add(newTile);
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }
 
         }
 
-        private void AddCards(List<DRARITECLaunchTile> _draritecLaunchTiles)
+        private void AddCards(List<DRARITECLaunchTile> draritecLaunchTiles)
         {
-            foreach (DRARITECLaunchTile dpt in _draritecLaunchTiles)
+            foreach (DRARITECLaunchTile dlt in draritecLaunchTiles)
             {
-                if (!this._cardList.Contains(dpt.Group))
+                if (!this._cardList.Contains(dlt.Group))
                 {
-                    this._cardList.Add(dpt.Group);
+                    this._cardList.Add(dlt.Group);
                     DRARITECTileCard draritecCard = new DRARITECTileCard();
                     draritecCard.Width = this.CardScroller.Width / 2 - 5;
-                    draritecCard.CardTitle.Text = dpt.Group;
+                    draritecCard.CardTitle.Text = dlt.Group;
                     // Unlike the progress container, group images always come from the server,
                     // with no local fallback.
-                    Uri ur = new Uri(GlobalProperties.BaseUrl + "/Resources/" + dpt.GroupImg, UriKind.Absolute);
+                    Uri ur = new Uri(GlobalProperties.BaseUrl + "/Resources/" + dlt.GroupImg, UriKind.Absolute);
                     draritecCard.CardImage.Source = new BitmapImage(ur);
 
                     this.CardHolder.Children.Add(draritecCard);

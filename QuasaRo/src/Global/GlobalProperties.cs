@@ -352,7 +352,7 @@ namespace QuasaRo.Global
             try
             {
                 LogUpdater.CreateLogFile(LogLocation, true);
-                var currDir = DirectoryOperations.GetCurrentDir();
+                var currDir = DirectoryOperations.GetExePath();
                 // Strips the last path segment of the current directory, for example C:\a\b
                 // becomes C:\a. If there is no backslash, LastIndexOf returns -1 and Substring
                 // throws.

@@ -20,7 +20,7 @@ namespace QuasaRo.Installation
             {
                 updatestatus.Add("BackUp" + prdcntr.PrdName, string.Format(MiscOps.SafeOps.GetDictionaryValues("usBackingUpDirFor"), prdcntr.PrdName));
             }
-            LogContainer lc = new LogContainer() { Done = false, name = "BackUp" + prdcntr.PrdName, updtstatue = updatestatus };
+            LogContainer lc = new LogContainer() { Done = false, name = "BackUp" + prdcntr.PrdName, updatestatus = updatestatus };
             LogUpdater.Update(lc);
             prdcntr.ToBeInstalled = RenameFolders(prdcntr);
             lc.Done = true;
@@ -71,7 +71,7 @@ namespace QuasaRo.Installation
         {
             try
             {
-                DirectoryOperations.CopyFolderRecursive(from, to);
+                DirectoryOperations.MoveFolder(from, to);
                 return true;
             }
             catch (Exception)
@@ -91,7 +91,7 @@ namespace QuasaRo.Installation
                     {
                         updatestatus.Add("XBckUp" + cntr.PrdName, string.Format(MiscOps.SafeOps.GetDictionaryValues("usDelBackUpDirFor"), cntr.PrdName));
                     }
-                    LogContainer lc = new LogContainer() { Done = false, name = "XBckUp" + cntr.PrdName, updtstatue = updatestatus };
+                    LogContainer lc = new LogContainer() { Done = false, name = "XBckUp" + cntr.PrdName, updatestatus = updatestatus };
                     LogUpdater.Update(lc);
                     foreach (XElement elem in node.Descendants("DeleteableDir"))
                     {
@@ -114,7 +114,7 @@ namespace QuasaRo.Installation
                     {
                         updatestatus.Add("XBckUp" + cntr.PrdName, string.Format(MiscOps.SafeOps.GetDictionaryValues("usDelBackUpDirFor"), cntr.PrdName));
                     }
-                    LogContainer lc = new LogContainer() { Done = false, name = "XBckUp" + cntr.PrdName, updtstatue = updatestatus };
+                    LogContainer lc = new LogContainer() { Done = false, name = "XBckUp" + cntr.PrdName, updatestatus = updatestatus };
                     LogUpdater.Update(lc);
                     foreach (XElement elem in node.Descendants("DeleteableDir"))
                     {

@@ -27,8 +27,6 @@ namespace QuasaRo.Installation
         /// <returns> Returns if the product was installed </returns>
         public static bool InstallProducts(ProductContainers prdcn, String temploc, ref Dictionary<String, String> updatestatus, Boolean install = true)
         {
-            bool retValue = true; // Set the default return value.
-
             #region Back up existing files.
 
             // The backup runs before the ToBeInstalled check, so it happens even for products that
@@ -133,8 +131,7 @@ namespace QuasaRo.Installation
 
             }
 
-            // retValue is never changed, so reaching here always returns true.
-            return retValue;
+            return true;
         }
 
 

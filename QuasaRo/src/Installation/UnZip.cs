@@ -46,15 +46,13 @@ namespace QuasaRo.Installation
             {
                 Done = false,
                 name = "Inst" + prd.PrdName,
-                updtstatue = updatestatus
+                updatestatus = updatestatus
             };
             LogUpdater.Update(lc);
 
             #endregion
 
             //extract if the product exists
-            Boolean retValue = true;
-
             foreach (ZipContainer zc in prd.ZipContainers)
             {
                 InstallMessage.InstallLog+= Environment.NewLine + String.Format(SafeOps.GetDictionaryValues("iLogUnzippingTo"), zc.XPath); 
@@ -84,49 +82,49 @@ namespace QuasaRo.Installation
 
 
 
-            return retValue;
+            return true;
         }
 
         public static void Run7Zip(String zpfl, String outloc, String svnzpexe, List<ZipContainer> cntrs, Boolean autooverwrite = false)
         {
             LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logUnzippingTo"), outloc));
 
-            Process gzip = new Process();
+            Process sevenZip = new Process();
             // Needed so the Exited event is raised at all.
-            gzip.EnableRaisingEvents = true;
-            gzip.Exited += new EventHandler((sender, e) => process_Exited(sender, e, zpfl, cntrs));
+            sevenZip.EnableRaisingEvents = true;
+            sevenZip.Exited += new EventHandler((sender, e) => process_Exited(sender, e, zpfl, cntrs));
             // ErrorDataReceived only fires if stderr is redirected and read, which this start info
             // does not set up; a failed run is told by its exit code in process_Exited.
-            gzip.ErrorDataReceived += new DataReceivedEventHandler((sender, e) => process_ErrorDataReceived(sender, e, zpfl, cntrs));
+            sevenZip.ErrorDataReceived += new DataReceivedEventHandler((sender, e) => process_ErrorDataReceived(sender, e, zpfl, cntrs));
 
 
-            ProcessStartInfo gzipi = new ProcessStartInfo();
+            ProcessStartInfo sevenZipInfo = new ProcessStartInfo();
             if (!GlobalProperties.DisplayUnzipping)
             {
-                gzipi.CreateNoWindow = true;
-                gzipi.WindowStyle = ProcessWindowStyle.Hidden;
+                sevenZipInfo.CreateNoWindow = true;
+                sevenZipInfo.WindowStyle = ProcessWindowStyle.Hidden;
             }
 
-            gzipi.FileName = svnzpexe;
+            sevenZipInfo.FileName = svnzpexe;
             // Example: x "C:\t\a.zip" -o"D:\out" extracts with full paths into D:\out; there is no
             // space after -o.
-            gzipi.Arguments = "x \"" + zpfl + "\" -o\"" + outloc+"\"";
+            sevenZipInfo.Arguments = "x \"" + zpfl + "\" -o\"" + outloc+"\"";
             if (autooverwrite)
             {
                 // -aoa overwrites existing files without prompting.
-                gzipi.Arguments += " -aoa";
+                sevenZipInfo.Arguments += " -aoa";
             }
-            gzip.StartInfo = gzipi;
-            gzip.Start();
+            sevenZip.StartInfo = sevenZipInfo;
+            sevenZip.Start();
 
         }
 
         private static void process_Exited(object sender, EventArgs e, String zpnm, List<ZipContainer> ctrs)
         {
-            using (Process gzip = (Process)sender)
+            using (Process sevenZip = (Process)sender)
             {
                 // 7-Zip exits with a nonzero code when it could not extract the archive.
-                if (gzip.ExitCode != 0)
+                if (sevenZip.ExitCode != 0)
                 {
                     process_ErrorDataReceived(sender, e, zpnm, ctrs);
                     return;

@@ -38,28 +38,27 @@ namespace QuasaRo.MiscOps
                     {
                         foreach (var item in names)
                         {
-                            string ss = item;
                             // The process name is the file name without its extension, so
                             // "My.Demo.exe" gives "My.Demo".
-                            string sss = Path.GetFileNameWithoutExtension(ss);
+                            string processName = Path.GetFileNameWithoutExtension(item);
                             try
                             {
                                 // GetProcessesByName returns an empty array when nothing matches,
                                 // so absent demos just skip the loop.
-                                Process[] processesByName = Process.GetProcessesByName(sss);
-                                foreach (var dd in processesByName)
+                                Process[] processesByName = Process.GetProcessesByName(processName);
+                                foreach (var process in processesByName)
                                 {
                                     try
                                     {
                                         // Kill throws if the process has already exited or access
                                         // is denied. Swallowing the error here lets the remaining
                                         // processes still be killed.
-                                        dd.Kill();
+                                        process.Kill();
                                     }
                                     catch
                                     {
                                     }
-                                    dd.Dispose();
+                                    process.Dispose();
                                 }
                             }
                             catch
@@ -92,21 +91,20 @@ namespace QuasaRo.MiscOps
                 {
                     foreach (var item in names)
                     {
-                        string ss = item;
-                        string sss = Path.GetFileNameWithoutExtension(ss);
+                        string processName = Path.GetFileNameWithoutExtension(item);
                         try
                         {
-                            Process[] processesByName = Process.GetProcessesByName(sss);
-                            foreach (var dd in processesByName)
+                            Process[] processesByName = Process.GetProcessesByName(processName);
+                            foreach (var process in processesByName)
                             {
                                 try
                                 {
-                                    dd.Kill();
+                                    process.Kill();
                                 }
                                 catch
                                 {
                                 }
-                                dd.Dispose();
+                                process.Dispose();
                             }
                         }
                         catch
@@ -135,21 +133,20 @@ namespace QuasaRo.MiscOps
                     {
                         foreach (var item in names)
                         {
-                            string ss = item;
-                            string sss = Path.GetFileNameWithoutExtension(ss);
+                            string processName = Path.GetFileNameWithoutExtension(item);
                             try
                             {
-                                Process[] processesByName = Process.GetProcessesByName(sss);
-                                foreach (var dd in processesByName)
+                                Process[] processesByName = Process.GetProcessesByName(processName);
+                                foreach (var process in processesByName)
                                 {
                                     try
                                     {
-                                        dd.Kill();
+                                        process.Kill();
                                     }
                                     catch
                                     {
                                     }
-                                    dd.Dispose();
+                                    process.Dispose();
                                 }
                             }
                             catch

@@ -48,15 +48,15 @@ namespace QuasaRo.MiscOps
             string guid = CheckWebInstlReg();
             string data = "guid=" + guid;
             var os = Environment.OSVersion;
-            string osinfo = os.Platform.ToString() + "," + os.VersionString.ToString();
+            string osinfo = os.Platform.ToString() + "," + os.VersionString;
             string vsver = "";
             // On 64-bit Windows, the 32-bit Visual Studio versions register under Wow6432Node.
-            string RglsList = @"SOFTWARE" + (Misc.CheckIf64() ? @"\Wow6432Node" : "") + @"\Microsoft\VisualStudio\";
+            string vsKeyPath = @"SOFTWARE" + (Misc.CheckIf64() ? @"\Wow6432Node" : "") + @"\Microsoft\VisualStudio\";
             // A version counts only if its key has InstallDir. Two found versions give, for
             // example, vs=10.0,12.0.
             foreach (string key in "7.0,7.1,8.0,9.0,10.0,11.0,12.0,13.0".Split(','))
             {
-                using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(RglsList + key))
+                using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(vsKeyPath + key))
                 {
                     if (rk != null)
                     {

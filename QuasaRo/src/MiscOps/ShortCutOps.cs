@@ -29,14 +29,13 @@ namespace QuasaRo.MiscOps
             {
                 updatestatus.Add("Sht" + prdct.PrdName, string.Format(SafeOps.GetDictionaryValues("usCreatingShortcutsFor"), prdct.PrdName));
             }
-            LogContainer shrtc = new LogContainer() { Done = false, name = "Sht" + prdct.PrdName, updtstatue = updatestatus };
+            LogContainer shrtc = new LogContainer() { Done = false, name = "Sht" + prdct.PrdName, updatestatus = updatestatus };
             LogUpdater.Update(shrtc);
             InstallationMessages.InstallationCurrentMessage = string.Format(SafeOps.GetDictionaryValues("iCCreatingShortcutsFor"), prdct.PrdName);
 
 
 
 
-            bool done = true;
             foreach (XElement shtct in XmlOps.GetProductNode(prdct.PrdName).Descendants("ShortCut"))
             {
                 // The Condition is evaluated only when there is exactly one. With none or several,
@@ -59,7 +58,7 @@ namespace QuasaRo.MiscOps
             shrtc.Done = true;
             // The step counter advances once per product, not once per shortcut.
             GlobalProperties.CurrentStep++;
-            return done;
+            return true;
         }
         private static void CreateOneShortCut(XElement shtct, string iconpath, string vsver)
         {
@@ -76,7 +75,7 @@ namespace QuasaRo.MiscOps
                 string shname = shtct.Attribute("LongName").Value;
                 XElement trgettmp = shtct.Descendants("Target").FirstOrDefault();
                 string workingdir = "";
-                string arts = "";
+                string arguments = "";
                 // An unrecognised base gives an empty root, which leaves "dir" as a relative path.
                 string targetpath = Path.Combine(trgettmp.Attribute("base").Value == "ComnFls" ? Misc.GetCommonFilesPath() :
                     trgettmp.Attribute("base").Value == "PgmFls" ? Misc.GetPgmFiles() :
@@ -85,7 +84,6 @@ namespace QuasaRo.MiscOps
                     trgettmp.Attribute("base").Value == "PgmDt" ? Misc.GetProgramDataPath() :
                     trgettmp.Attribute("base").Value == "C1ShortCutsMenu" ? Misc.GetC1ShortCutMenuPath() : "", trgettmp.Attribute("dir").Value);
                 targetpath = Path.Combine(targetpath, trgettmp.Value);
-                string winver = Misc.GetWindowsVersion();
 
                 XElement locationtmp = shtct.Descendants("Location").FirstOrDefault();
                 string c1ShortCuts = Misc.GetC1ShortCutMenuPath();
@@ -140,7 +138,7 @@ namespace QuasaRo.MiscOps
                             }
                         }
                     }
-                    arts = args;
+                    arguments = args;
                 }
                 if (shtct.Descendants("icon").Any())
                 {
@@ -148,7 +146,7 @@ namespace QuasaRo.MiscOps
                     icon = Path.Combine(iconpath, icon);
                 }
 
-                CreateShortcut(shname, shtlocation, targetpath, arts, workingdir, icon);
+                CreateShortcut(shname, shtlocation, targetpath, arguments, workingdir, icon);
             }
         }
 

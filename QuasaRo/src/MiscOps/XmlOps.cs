@@ -31,7 +31,6 @@ namespace QuasaRo.MiscOps
             }
             else
             {
-                string basestr = retelem.Attribute("base").Value;
                 string path = ((retelem.Attribute("base").Value == "MyDocuments") ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "PgmFls") ? Path.Combine(Misc.GetPgmFiles(), retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "VS2K12IDE") ? Path.Combine(vsversion.ISVS2K12, retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "VS2K13IDE") ? Path.Combine(vsversion.ISVS2K13, retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "VS2K10IDE") ? Path.Combine(vsversion.ISVS2K10, retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "WinV81Extensions") ? Path.Combine(Misc.GetWin81XtensionsPath(), retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "PhnV81Extensions") ? Path.Combine(Misc.GetPhn81XtensionsPath(), retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "PgmData") ? Path.Combine(Misc.GetProgramDataPath(), retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "WinFolder") ? Path.Combine(Misc.GetWinDirPath(), retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "System32") ? Path.Combine(Misc.GetSysFolder(), retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "VS2K5IDE") ? Path.Combine(vsversion.ISVS2K5, retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "VS2K8IDE") ? Path.Combine(vsversion.ISVS2K8, retelem.Attribute("val").Value) : (retelem.Attribute("base").Value == "C1ShortCutsMenu")?Path.Combine(Misc.GetC1ShortCutMenuPath(), retelem.Attribute("val").Value) : retelem.Attribute("val").Value);
                 rtpth = Path.Combine(path, rtpth);
                 return retelem;
@@ -67,7 +66,6 @@ namespace QuasaRo.MiscOps
             }
             else
             {
-                string basestr = retelem.Attribute("base").Value;
                 return retelem;
             }
             return retelem;
@@ -104,7 +102,6 @@ namespace QuasaRo.MiscOps
                     catch 
                     {                    
                     }
-                    string Latest_Load_Time = GlobalProperties.BaseUrl;
                     string text = WebClientEx.SendRequest(new Uri(GlobalProperties.BaseUrl + "/Products.xml").ToString(), new string[0]);
                  
                     try
@@ -180,8 +177,7 @@ namespace QuasaRo.MiscOps
 
         internal static string GetDisplayVersion()
         {
-            string version = "";
-            version = GetProductXml().Root.Descendants("BaseControlPanelEntry").FirstOrDefault().Descendants("Key").Where(k => k.Attribute("name").Value == "DisplayVersion").FirstOrDefault().Attribute("value").Value;
+            string version = GetProductXml().Root.Descendants("BaseControlPanelEntry").FirstOrDefault().Descendants("Key").Where(k => k.Attribute("name").Value == "DisplayVersion").FirstOrDefault().Attribute("value").Value;
             version = "VelteNor Studio Version " + version;
             return version;
 

@@ -20,7 +20,7 @@ namespace QuasaRo.MiscOps
 
             LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logXtractingingX2Y"), rnm, dir));
                
-            bool extractionresonse = true;
+            bool extractionResponse = true;
             if (win) //for windows resource 
             {
                 Stream strm = Assembly.GetExecutingAssembly().GetManifestResourceStream(rnm);
@@ -59,22 +59,21 @@ namespace QuasaRo.MiscOps
                         else
                         {
                             // No folder to write to: nothing is extracted.
-                            extractionresonse = false;
+                            extractionResponse = false;
                         }
                     }
                     catch (Exception ex)
                     {
                         LogUpdater.UpdateLogFile(string.Format(SafeOps.GetDictionaryValues("logNotXtractingingX2Y"), rnm, dir));
                         LogUpdater.UpdateLogFile(ex.Message);
-                        extractionresonse = false;
+                        extractionResponse = false;
                     }
                 }
                 else
                 {
                     // No such resource in the assembly: nothing is extracted.
-                    extractionresonse = false;
+                    extractionResponse = false;
                 }
-                strm = null;
             }
             else
             {
@@ -90,7 +89,7 @@ namespace QuasaRo.MiscOps
                     return false;
                 }
             }
-            return extractionresonse;
+            return extractionResponse;
         }
 
         internal static bool XtractCommonResources(string temploc, ref Dictionary<string, string> updatestatus, bool modification = false)
@@ -99,9 +98,8 @@ namespace QuasaRo.MiscOps
             {
                 updatestatus.Add("XCmnRsrc", SafeOps.GetDictionaryValues("usXtractingCommonResource"));
             }
-            LogContainer lc = new LogContainer() { Done = false, name = "XCmnRsrc", updtstatue = updatestatus };
+            LogContainer lc = new LogContainer() { Done = false, name = "XCmnRsrc", updatestatus = updatestatus };
             LogUpdater.Update(lc);
-            bool purlog = true;
             if (!ExtractResourceByName(temploc, "QuasaRo._7zip.7za.exe", "7za.exe"))
             {
                 throw new Exception(SafeOps.GetDictionaryValues("geNotXtractUnzipper"));
@@ -111,7 +109,7 @@ namespace QuasaRo.MiscOps
                 throw new Exception(SafeOps.GetDictionaryValues("geNotXtractIcons"));
             }
             lc.Done = true;
-            return purlog;
+            return true;
         }
 
         internal static bool ExtractResourcesForProduct(string pname, string tmploc, ref Dictionary<string, string> updatestatus)
@@ -121,7 +119,7 @@ namespace QuasaRo.MiscOps
             {
                 updatestatus.Add("Xtrct" + pname, SafeOps.GetDictionaryValues("usKeyDownloading") + pname);
             }
-            LogContainer lc = new LogContainer() { Done = false, name = "Xtrct" + pname, updtstatue = updatestatus };
+            LogContainer lc = new LogContainer() { Done = false, name = "Xtrct" + pname, updatestatus = updatestatus };
             LogUpdater.Update(lc);
             XElement node = XmlOps.GetProductNode(pname);
             foreach (XElement elem in node.Descendants("extract"))

@@ -128,11 +128,10 @@ namespace QuasaRo.Operations
             return attributes & ~attributesToRemove;
         }
 
-        internal static string GetCurrentDir()
+        internal static string GetExePath()
         {
             // This is the full path of the assembly file, including its file name.
-            string fullPath = Assembly.GetExecutingAssembly().Location;
-            return fullPath;
+            return Assembly.GetExecutingAssembly().Location;
         }
 
         internal static void KillExplorerProcesses()
@@ -159,7 +158,7 @@ namespace QuasaRo.Operations
                 DeleteFolderRecursive(Path.Combine(MachineOperations.GetDecodedBase(XmlOperations.GetAnAttrValue(dir, "base")), XmlOperations.GetAnAttrValue(dir, "val")), true);
         }
 
-        internal static void CopyFolderRecursive(string srcFolder, string descFolder, bool replace = true)
+        internal static void MoveFolder(string srcFolder, string destFolder, bool replace = true)
         {
             try
             {
@@ -170,12 +169,12 @@ namespace QuasaRo.Operations
                     // destination that exists already is deleted first.
                     if (Directory.GetDirectories(srcFolder).Count() > 0 || Directory.GetFiles(srcFolder).Count() > 0)
                     {
-                        RemoveReadOnly(descFolder);
+                        RemoveReadOnly(destFolder);
                         if (replace)
                         {
-                            DeleteFolderRecursive(descFolder, true);
+                            DeleteFolderRecursive(destFolder, true);
                         }
-                        Directory.Move(srcFolder, descFolder);
+                        Directory.Move(srcFolder, destFolder);
                     }
 
                 }
@@ -183,7 +182,7 @@ namespace QuasaRo.Operations
             }
             catch (Exception ex)
             {
-                LogUpdater.UpdateLogFile("CopyFolderRecursive:" + ex.Message, "");
+                LogUpdater.UpdateLogFile("MoveFolder:" + ex.Message, "");
                 throw ex;
             }
 

@@ -71,8 +71,8 @@ namespace QuasaRo.Operations
                         // neither counts as not installed.
                         using (RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName + @"\Full") ?? ndpKey.OpenSubKey(versionKeyName + @"\Client"))
                         {
-                            string installString2 = versionKey == null ? "" : versionKey.GetValue("Install", "").ToString();
-                            if (installString2 == "1")
+                            string installString = versionKey == null ? "" : versionKey.GetValue("Install", "").ToString();
+                            if (installString == "1")
                             {
                                 result = true;
                                 break;

@@ -17,26 +17,26 @@ namespace QuasaRo.Operations
         {
 
             //handle animation setting
-            int millisec1 = 0;
+            int millisec = 0;
 
             // Maps the mode to a duration in milliseconds. None and any unknown value use 1 ms, so
             // the change still goes through the storyboard with almost no delay.
             switch (aniMode)
             {
                 case AnimationMode.Fast:
-                    millisec1 = 100;
+                    millisec = 100;
                     break;
                 case AnimationMode.Medium:
-                    millisec1 = 200;
+                    millisec = 200;
                     break;
                 case AnimationMode.Slow:
-                    millisec1 = 300;
+                    millisec = 300;
                     break;
                 case AnimationMode.None:
-                    millisec1 = 1;
+                    millisec = 1;
                     break;
                 default:
-                    millisec1 = 1;
+                    millisec = 1;
                     break;
 
             }
@@ -44,11 +44,11 @@ namespace QuasaRo.Operations
 
             // The current size and position are truncated to whole pixels before they are used as
             // animation start values.
-            int oldHeight = (int)((App)Application.Current).MainWindow.Height;
-            int oldWidth = (int)((App)Application.Current).MainWindow.Width;
+            int oldHeight = (int)Application.Current.MainWindow.Height;
+            int oldWidth = (int)Application.Current.MainWindow.Width;
 
-            int oldTopLoc = (int)((App)Application.Current).MainWindow.Top;
-            int oldLeftLoc = (int)((App)Application.Current).MainWindow.Left;
+            int oldTopLoc = (int)Application.Current.MainWindow.Top;
+            int oldLeftLoc = (int)Application.Current.MainWindow.Left;
 
 
             // Shifts the corner by half the size change so the centre stays put. For example,
@@ -59,25 +59,25 @@ namespace QuasaRo.Operations
             //get storyboard object
             Storyboard stryBd = new Storyboard();
 
-            stryBd.Duration = new Duration(new TimeSpan(0, 0, 0, 0, millisec1));
+            stryBd.Duration = new Duration(new TimeSpan(0, 0, 0, 0, millisec));
 
-            DoubleAnimation dblAniWidth = new DoubleAnimation(oldWidth, newWidth, new Duration(new TimeSpan(0, 0, 0, 0, millisec1)));
-            DoubleAnimation dblAniHeight = new DoubleAnimation(oldHeight, newHeight, new Duration(new TimeSpan(0, 0, 0, 0, millisec1)));
+            DoubleAnimation dblAniWidth = new DoubleAnimation(oldWidth, newWidth, new Duration(new TimeSpan(0, 0, 0, 0, millisec)));
+            DoubleAnimation dblAniHeight = new DoubleAnimation(oldHeight, newHeight, new Duration(new TimeSpan(0, 0, 0, 0, millisec)));
 
-            DoubleAnimation dblAniTop = new DoubleAnimation(oldTopLoc, newTopLoc, new Duration(new TimeSpan(0, 0, 0, 0, millisec1)));
-            DoubleAnimation dblAniLeft = new DoubleAnimation(oldLeftLoc, newLeftLoc, new Duration(new TimeSpan(0, 0, 0, 0, millisec1)));
+            DoubleAnimation dblAniTop = new DoubleAnimation(oldTopLoc, newTopLoc, new Duration(new TimeSpan(0, 0, 0, 0, millisec)));
+            DoubleAnimation dblAniLeft = new DoubleAnimation(oldLeftLoc, newLeftLoc, new Duration(new TimeSpan(0, 0, 0, 0, millisec)));
 
 
-            Storyboard.SetTarget(dblAniWidth, ((App)Application.Current).MainWindow);
+            Storyboard.SetTarget(dblAniWidth, Application.Current.MainWindow);
             Storyboard.SetTargetProperty(dblAniWidth, new PropertyPath(FrameworkElement.WidthProperty));
 
-            Storyboard.SetTarget(dblAniHeight, ((App)Application.Current).MainWindow);
+            Storyboard.SetTarget(dblAniHeight, Application.Current.MainWindow);
             Storyboard.SetTargetProperty(dblAniHeight, new PropertyPath(FrameworkElement.HeightProperty));
 
-            Storyboard.SetTarget(dblAniTop, ((App)Application.Current).MainWindow);
+            Storyboard.SetTarget(dblAniTop, Application.Current.MainWindow);
             Storyboard.SetTargetProperty(dblAniTop, new PropertyPath(Window.TopProperty));
 
-            Storyboard.SetTarget(dblAniLeft, ((App)Application.Current).MainWindow);
+            Storyboard.SetTarget(dblAniLeft, Application.Current.MainWindow);
             Storyboard.SetTargetProperty(dblAniLeft, new PropertyPath(Window.LeftProperty));
 
             stryBd.Children.Add(dblAniWidth);

@@ -31,7 +31,7 @@ namespace QuasaRo.Operations
             {
                 // Any failure to start is logged instead of thrown, so callers get no signal that
                 // the launch failed.
-                LogUpdater.UpdateLogFile("LaunchApplication" + ":" + ex.Message);
+                LogUpdater.UpdateLogFile("LaunchApplication:" + ex.Message);
             }
 
         }

@@ -39,15 +39,13 @@ namespace QuasaRo.Operations
             }
 
             //write text in Log File
-            System.Threading.ThreadPriority threadPriority = System.Threading.ThreadPriority.Normal;
-
             // The writer thread is given GlobalProperties.LogLocation as its target path, not the
             // location argument.
             var threadData = new ThreadSharedData() { ParameterObject = GlobalProperties.LogLocation, ThreadName = "LogFile" };
 
             // Allowing one thread at a time keeps writes to the file from overlapping.
             thManagerWriteLog.MaxThreadsToRun = 1;
-            thManagerWriteLog.AddThread(WriteTextInLogFile, threadData, 2, threadPriority, true, threadData.ThreadName);
+            thManagerWriteLog.AddThread(WriteTextInLogFile, threadData, 2, System.Threading.ThreadPriority.Normal, true, threadData.ThreadName);
         }
 
         private static void WriteTextInLogFile(ThreadSharedData sharedData)
@@ -56,7 +54,7 @@ namespace QuasaRo.Operations
             // leaves the '\r' of each NewLine at the end of every line. The steps' status lines
             // follow, with "..." while a step runs.
             lock (Steps)
-                File.WriteAllLines(sharedData.ParameterObject.ToString(), LogMsg.Split('\n').Concat(Steps.Select(s => s.name + "->" + s.updtstatue[s.name] + (s.Done ? "" : "..."))));
+                File.WriteAllLines(sharedData.ParameterObject.ToString(), LogMsg.Split('\n').Concat(Steps.Select(s => s.name + "->" + s.updatestatus[s.name] + (s.Done ? "" : "..."))));
         }
 
         /// <summary>

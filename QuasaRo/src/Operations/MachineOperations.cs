@@ -204,7 +204,6 @@ namespace QuasaRo.Operations
         /// </summary>
         internal static long GetDriveFreeSize(string drv)
         {
-            DriveInfo.GetDrives();
             foreach (DriveInfo d in DriveInfo.GetDrives())
             {
                 // Drive names take the form "C:\", so a prefix such as "C:" matches; the first
@@ -290,8 +289,8 @@ namespace QuasaRo.Operations
                     {
                         using (RegistryKey versionKey = ndpKey.OpenSubKey(versionKeyName + @"\Full") ?? ndpKey.OpenSubKey(versionKeyName + @"\Client"))
                         {
-                            string installString2 = versionKey == null ? "" : versionKey.GetValue("Install", "").ToString();
-                            if (installString2 == "1")
+                            string installString = versionKey == null ? "" : versionKey.GetValue("Install", "").ToString();
+                            if (installString == "1")
                             {
                                 val = "Installed";
                                 break;

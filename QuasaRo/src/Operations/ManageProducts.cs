@@ -72,7 +72,7 @@ namespace QuasaRo.Operations
                     IsAlreadyInstalles = prodOlderVersion != (new Version("0.0.0.0")),
                     IsOlderVer = (new Version(registryDetail.DispVersion) > prodOlderVersion) && prodOlderVersion != (new Version("0.0.0.0")),
                     IsDownloaded = false,
-                    IsUnInstall = (prodOlderVersion == (new Version("0.0.0.0"))) ? true : false,
+                    IsUnInstall = prodOlderVersion == (new Version("0.0.0.0")),
                     IsHide = (string.IsNullOrEmpty(XmlOperations.GetAnAttrValue(pdt, "isHide")) || XmlOperations.GetAnAttrValue(pdt, "isHide").ToLower() == "false") ? false : true
                 });
             }
@@ -274,8 +274,8 @@ namespace QuasaRo.Operations
             {
                 var deleteDir = productDetail.DetetableDirsDetail.Val;
                 var newDir = productDetail.DetetableDirsDetail.NewVal;
-                DirectoryOperations.CopyFolderRecursive(productDetail.DetetableDirsDetail.BaseFolder + "\\" + deleteDir,
-                                                        (productDetail.DetetableDirsDetail.BaseFolder + "\\" + newDir), true);
+                DirectoryOperations.MoveFolder(productDetail.DetetableDirsDetail.BaseFolder + "\\" + deleteDir,
+                                               (productDetail.DetetableDirsDetail.BaseFolder + "\\" + newDir), true);
                 progress.Invoke(2F);
             }
             catch (Exception ex)
@@ -299,8 +299,8 @@ namespace QuasaRo.Operations
             {
                 var deleteDir = productDetail.DetetableDirsDetail.Val;
                 var newDir = productDetail.DetetableDirsDetail.NewVal;
-                DirectoryOperations.CopyFolderRecursive(productDetail.DetetableDirsDetail.BaseFolder + "\\" + newDir,
-                                                        productDetail.DetetableDirsDetail.BaseFolder + "\\" + deleteDir, false);
+                DirectoryOperations.MoveFolder(productDetail.DetetableDirsDetail.BaseFolder + "\\" + newDir,
+                                               productDetail.DetetableDirsDetail.BaseFolder + "\\" + deleteDir, false);
                 progress.Invoke(2F);
             }
             catch (Exception ex)
