@@ -19,9 +19,6 @@ namespace ThreadManager
     /// </summary>
     public class CustomThreadManager
     {
-        /// <summary>
-        /// Public VariableS
-        /// </summary>
         #region Public Variables
         public delegate void ThreadEventHandler(CustomThread sender, ThreadEventArgs e);
         /// <summary>
@@ -50,9 +47,6 @@ namespace ThreadManager
         public float CpuUsage;
         #endregion
 
-        /// <summary>
-        /// Public Variables
-        /// </summary>
         #region Private Variables
         public List<CustomThread> CustomThreads = new List<CustomThread>();
         /// <summary>

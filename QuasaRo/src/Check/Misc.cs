@@ -77,7 +77,6 @@ namespace QuasaRo.Check
         
         public static string CheckIfWindow81()
         { 
-            var win81=string.Empty;            
             var checkWin81Version = GetWindowsVersion(); //6.3
             // Only an exact "6.3" counts; any other version, including "6.2", yields an empty
             // string.
@@ -85,7 +84,7 @@ namespace QuasaRo.Check
             {
                 return GetWindowsVersion();
             } 
-            return win81;
+            return string.Empty;
         }
 
         /// <summary>
@@ -126,26 +125,26 @@ namespace QuasaRo.Check
 
         public static string GetWin81XtensionsPath()
         {
-            var dotNetPath = string.Empty;
+            var xtensionsPath = string.Empty;
             var win81Path=Path.Combine(GetPgmFiles(), @"Microsoft SDKs\Windows\v8.1\ExtensionSDKs");
             // An empty string is returned when the folder is absent, so callers can test for
             // emptiness instead of existence.
             if (Directory.Exists(win81Path))
             {                
-                dotNetPath = win81Path;
+                xtensionsPath = win81Path;
             }
-            return dotNetPath;
+            return xtensionsPath;
         }
 
         public static string GetPhn81XtensionsPath()
         {
-            var dotNetPhnPath = string.Empty;            
-            var win81Path =Path.Combine(GetPgmFiles(), @"Microsoft SDKs\WindowsPhoneApp\v8.1\ExtensionSDKs");
-            if (Directory.Exists(win81Path))
+            var xtensionsPath = string.Empty;            
+            var phn81Path =Path.Combine(GetPgmFiles(), @"Microsoft SDKs\WindowsPhoneApp\v8.1\ExtensionSDKs");
+            if (Directory.Exists(phn81Path))
             {
-                dotNetPhnPath = win81Path;
+                xtensionsPath = phn81Path;
             }
-            return dotNetPhnPath;
+            return xtensionsPath;
         }
 
         /// <summary>

@@ -69,7 +69,7 @@ namespace QuasaRo.Installation
                         return false;
                     }
 
-                    #region Remvoe Registry
+                    #region Remove Registry
                     //Remove the existing installer registry
                     ManageRegistry.RemoveProductRegistry(prdcn);
                     // Old registry entries are removed before unzipping, so a failed unzip leaves
@@ -79,7 +79,7 @@ namespace QuasaRo.Installation
 
                     #region Unzipping
 
-                    /// Get the insallation zips and try unzipping each one for this product
+                    // Get the installation zips and try unzipping each one for this product
                     GetZipsToUnzip(prdcn, temploc, false);
 
                     // Perform the next operation if the current operation was successful

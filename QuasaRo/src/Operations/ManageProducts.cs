@@ -249,7 +249,6 @@ namespace QuasaRo.Operations
             try
             {
                 var deleteDir = productDetail.DetetableDirsDetail.Val;
-                var newDir = productDetail.DetetableDirsDetail.NewVal;
                 progress.Invoke(3F);
 
                 DirectoryOperations.DeleteFoldersWithParent(productDetail.DetetableDirsDetail.BaseFolder + "\\" + (deleteDir.Substring(0, deleteDir.LastIndexOf("\\"))));
@@ -331,7 +330,6 @@ namespace QuasaRo.Operations
         {
             try
             {
-                var deleteDir = productDetail.DetetableDirsDetail.Val;
                 var newDir = productDetail.DetetableDirsDetail.NewVal;
                 DirectoryOperations.DeleteFolderRecursive(productDetail.DetetableDirsDetail.BaseFolder + "\\" + newDir, true);
                 DirectoryOperations.DeleteFoldersWithParent(productDetail.DetetableDirsDetail.BaseFolder + "\\" + (newDir.Substring(0, newDir.LastIndexOf("\\"))));
