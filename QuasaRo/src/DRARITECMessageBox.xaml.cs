@@ -158,7 +158,7 @@ namespace QuasaRo
 		}
 		#endregion
 
-		#region Properity
+		#region Property
 		/// <summary>
 		/// Cancel when the user picked Cancel in a Yes/No/Cancel dialog, otherwise None.
 		/// </summary>

@@ -49,12 +49,12 @@ namespace ThreadManager
         public static extern int GetCurrentProcessorNumber();
         #endregion Native Code Methods
 
-        #region Private porperty and objects
+        #region Private property and objects
         private ThreadStart threadStart;
         private ParameterizedThreadStart parameterizedThreadStart;
         private Thread thread;
         private ThreadSharedData _SharedData;
-        #endregion Private porperty and objects
+        #endregion Private property and objects
 
         public ThreadSharedData OldSharedData;
         public Action<ThreadSharedData> Function;

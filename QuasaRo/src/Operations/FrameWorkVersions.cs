@@ -24,7 +24,7 @@ namespace QuasaRo.Operations
             return true;
         }
 
-        #region Native Verion Checks
+        #region Native Version Checks
 
         private static bool IsNET35Installed()
         {

@@ -161,7 +161,7 @@ namespace QuasaRo.Operations
 
         #endregion
 
-        #region Other Oprations
+        #region Other Operations
 
 
         /// <summary>
@@ -230,7 +230,7 @@ namespace QuasaRo.Operations
 
         #endregion
 
-        #region Version Oprations
+        #region Version Operations
 
 
         /// <summary>
