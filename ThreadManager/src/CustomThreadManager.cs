@@ -234,11 +234,12 @@ namespace ThreadManager
                 {
                     string innerMessage = exc.InnerException != null ? exc.InnerException.Message : "";
                     string err = exc.Message + " innerExc: " + innerMessage + Environment.NewLine;
-                    // When the error repeats the last logged line, only a new timestamp is
-                    // appended, so repeated failures do not repeat the message.
+                    // When the error repeats the last logged message (the last line that is not a
+                    // timestamp), only a new timestamp is appended, so repeated failures do not
+                    // repeat the message.
                     if (ManagerThreadOutput != "")
                     {
-                        if (ManagerThreadOutput.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).Last() != err)
+                        if (ManagerThreadOutput.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).Last(line => !DateTime.TryParse(line, out DateTime time)) + Environment.NewLine != err)
                         {
                             //add the time of the output
                             ManagerThreadOutput = ManagerThreadOutput + System.DateTime.Now + Environment.NewLine;
