@@ -49,21 +49,21 @@ namespace QuasaRo
             // Uninstall needs at least one installed group; with none, only a notice is shown.
             if (GlobalProperties.ListOfGroups.Count() > 0)
             {
-                DRARITECMessageBox lblMessHead = new DRARITECMessageBox(StringOperations.GetDictionaryValues("UninstallHeader"), StringOperations.GetDictionaryValues("UninstallDescription"), MessageBoxButton.YesNo, "", "");
-                bool? dlgResult = lblMessHead.ShowDialog();
+                DRARITECMessageBox messageBox = new DRARITECMessageBox(StringOperations.GetDictionaryValues("UninstallHeader"), StringOperations.GetDictionaryValues("UninstallDescription"), MessageBoxButton.YesNo, "", "");
+                bool? dlgResult = messageBox.ShowDialog();
                 // ShowDialog returns bool?, and only an explicit Yes continues; No or closing the
                 // dialog does nothing.
                 if (dlgResult == true)
                 {
                     LogUpdater.UpdateLogFile("iLogUnInstallingProd", "");
-                    ProductSelectionPage ProductSelectionPage = new ProductSelectionPage();
-                    NavigationService.Navigate(ProductSelectionPage);
+                    ProductSelectionPage productSelectionPage = new ProductSelectionPage();
+                    NavigationService.Navigate(productSelectionPage);
                 }
             }
             else
             {
-                DRARITECMessageBox lblMessHead = new DRARITECMessageBox(StringOperations.GetDictionaryValues("UnInstallHeadingStr"), StringOperations.GetDictionaryValues("RepairBodyStr"), MessageBoxButton.OK, "", "");
-                lblMessHead.ShowDialog();
+                DRARITECMessageBox messageBox = new DRARITECMessageBox(StringOperations.GetDictionaryValues("UnInstallHeadingStr"), StringOperations.GetDictionaryValues("RepairBodyStr"), MessageBoxButton.OK, "", "");
+                messageBox.ShowDialog();
             }
         }
 
@@ -72,8 +72,8 @@ namespace QuasaRo
             GlobalProperties.InstallationType = InstallationTypeEnum.Repair;
             if (GlobalProperties.ListOfGroups.Count() < 1)
             {
-                DRARITECMessageBox lblMessHead = new DRARITECMessageBox(StringOperations.GetDictionaryValues("RepairHeadingStr"), StringOperations.GetDictionaryValues("RepairBodyStr"), MessageBoxButton.OK, "", "");
-                lblMessHead.ShowDialog();
+                DRARITECMessageBox messageBox = new DRARITECMessageBox(StringOperations.GetDictionaryValues("RepairHeadingStr"), StringOperations.GetDictionaryValues("RepairBodyStr"), MessageBoxButton.OK, "", "");
+                messageBox.ShowDialog();
             }
             else
             {
@@ -81,20 +81,20 @@ namespace QuasaRo
                 // connectivity check.
                 if (!WebOperations.IsHostnameAlive(StringOperations.GetDictionaryValues("CheckSite")))
                 {
-                    DRARITECMessageBox lblMessHead = new DRARITECMessageBox("", StringOperations.GetDictionaryValues("ErrorConecting"), MessageBoxButton.OK, "", "");
-                    lblMessHead.ShowDialog();
+                    DRARITECMessageBox messageBox = new DRARITECMessageBox("", StringOperations.GetDictionaryValues("ErrorConecting"), MessageBoxButton.OK, "", "");
+                    messageBox.ShowDialog();
                     return;
                 }
                 LogUpdater.UpdateLogFile("iLogRepairingProd", "");
-                ProductSelectionPage _IntroPage = new ProductSelectionPage();
-                NavigationService.Navigate(_IntroPage);
+                ProductSelectionPage productSelectionPage = new ProductSelectionPage();
+                NavigationService.Navigate(productSelectionPage);
             }
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            ExitPage ExitPage = new ExitPage();
-            NavigationService.Navigate(ExitPage);
+            ExitPage exitPage = new ExitPage();
+            NavigationService.Navigate(exitPage);
         }
 
         private void btnMin_Click(object sender, RoutedEventArgs e)

@@ -223,8 +223,8 @@ namespace QuasaRo
             {
                 if (!WebOperations.IsHostnameAlive(StringOperations.GetDictionaryValues("CheckSite")))
                 {
-                    DRARITECMessageBox lidMessageBox = new DRARITECMessageBox("", StringOperations.GetDictionaryValues("ErrorConecting"), MessageBoxButton.OK);
-                    lidMessageBox.ShowDialog();
+                    DRARITECMessageBox messageBox = new DRARITECMessageBox("", StringOperations.GetDictionaryValues("ErrorConecting"), MessageBoxButton.OK);
+                    messageBox.ShowDialog();
                     return false;
                 }
                 else

@@ -29,7 +29,7 @@ namespace QuasaRo.Installation
         /// </summary>
         /// <param name="prd">Product whose files are unzipped</param>
         /// Returns true if the process was a success.
-        internal static Boolean UnZipFiles(ProductContainers prd, ref Dictionary<String, String> updatestatus, String zpexe, Boolean autooverwrite = false)
+        internal static Boolean UnZipFiles(ProductContainers prd, ref Dictionary<String, String> updatestatus, String sevenZipExe, Boolean autooverwrite = false)
         {
             GlobalProperties.UpdateMessenger(prd, SafeOps.GetDictionaryValues("umUnzipping"));
 
@@ -60,7 +60,7 @@ namespace QuasaRo.Installation
 
                 // Each archive starts at once without waiting, so all 7-Zip processes for the
                 // product run together.
-                Run7Zip(zc.ZipName, zc.XPath, zpexe, prd.ZipContainers, autooverwrite);
+                Run7Zip(zc.ZipName, zc.XPath, sevenZipExe, prd.ZipContainers, autooverwrite);
             }
 
 
@@ -85,7 +85,7 @@ namespace QuasaRo.Installation
             return true;
         }
 
-        public static void Run7Zip(String zpfl, String outloc, String svnzpexe, List<ZipContainer> cntrs, Boolean autooverwrite = false)
+        public static void Run7Zip(String zpfl, String outloc, String sevenZipExe, List<ZipContainer> cntrs, Boolean autooverwrite = false)
         {
             LogUpdater.UpdateLogFile(String.Format(SafeOps.GetDictionaryValues("logUnzippingTo"), outloc));
 
@@ -105,7 +105,7 @@ namespace QuasaRo.Installation
                 sevenZipInfo.WindowStyle = ProcessWindowStyle.Hidden;
             }
 
-            sevenZipInfo.FileName = svnzpexe;
+            sevenZipInfo.FileName = sevenZipExe;
             // Example: x "C:\t\a.zip" -o"D:\out" extracts with full paths into D:\out; there is no
             // space after -o.
             sevenZipInfo.Arguments = "x \"" + zpfl + "\" -o\"" + outloc+"\"";

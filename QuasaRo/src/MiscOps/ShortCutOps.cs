@@ -73,25 +73,25 @@ namespace QuasaRo.MiscOps
             {
                 string icon = "";
                 string shname = shtct.Attribute("LongName").Value;
-                XElement trgettmp = shtct.Descendants("Target").FirstOrDefault();
+                XElement target = shtct.Descendants("Target").FirstOrDefault();
                 string workingdir = "";
                 string arguments = "";
                 // An unrecognised base gives an empty root, which leaves "dir" as a relative path.
-                string targetpath = Path.Combine(trgettmp.Attribute("base").Value == "ComnFls" ? Misc.GetCommonFilesPath() :
-                    trgettmp.Attribute("base").Value == "PgmFls" ? Misc.GetPgmFiles() :
-                    trgettmp.Attribute("base").Value == "MyDocuments" ? Environment.GetFolderPath(Environment.SpecialFolder.Personal) :
-                    trgettmp.Attribute("base").Value == "Help20" ? Misc.GetHelpViewer20Path() :
-                    trgettmp.Attribute("base").Value == "PgmDt" ? Misc.GetProgramDataPath() :
-                    trgettmp.Attribute("base").Value == "C1ShortCutsMenu" ? Misc.GetC1ShortCutMenuPath() : "", trgettmp.Attribute("dir").Value);
-                targetpath = Path.Combine(targetpath, trgettmp.Value);
+                string targetpath = Path.Combine(target.Attribute("base").Value == "ComnFls" ? Misc.GetCommonFilesPath() :
+                    target.Attribute("base").Value == "PgmFls" ? Misc.GetPgmFiles() :
+                    target.Attribute("base").Value == "MyDocuments" ? Environment.GetFolderPath(Environment.SpecialFolder.Personal) :
+                    target.Attribute("base").Value == "Help20" ? Misc.GetHelpViewer20Path() :
+                    target.Attribute("base").Value == "PgmDt" ? Misc.GetProgramDataPath() :
+                    target.Attribute("base").Value == "C1ShortCutsMenu" ? Misc.GetC1ShortCutMenuPath() : "", target.Attribute("dir").Value);
+                targetpath = Path.Combine(targetpath, target.Value);
 
-                XElement locationtmp = shtct.Descendants("Location").FirstOrDefault();
+                XElement location = shtct.Descendants("Location").FirstOrDefault();
                 string c1ShortCuts = Misc.GetC1ShortCutMenuPath();
                 // Any base other than C1ShortCutsMenu or DeskTop makes the location relative to
                 // the current directory.
-                string shtlocation = (locationtmp.Attribute("base").Value == "C1ShortCutsMenu" ? c1ShortCuts :
-                    locationtmp.Attribute("base").Value == "DeskTop" ? Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) : "");
-                shtlocation = Path.Combine(shtlocation, locationtmp.Attribute("dir").Value);
+                string shtlocation = (location.Attribute("base").Value == "C1ShortCutsMenu" ? c1ShortCuts :
+                    location.Attribute("base").Value == "DeskTop" ? Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) : "");
+                shtlocation = Path.Combine(shtlocation, location.Attribute("dir").Value);
 
 
                 if (shtct.Descendants("WorkingDirectory").Any())
@@ -246,10 +246,10 @@ namespace QuasaRo.MiscOps
             {
                 // The file name must match the one CreateShortcut builds: LongName plus ".lnk".
                 string shname = shtct.Attribute("LongName").Value + ".lnk";
-                XElement locationtmp = shtct.Descendants("Location").FirstOrDefault();
+                XElement location = shtct.Descendants("Location").FirstOrDefault();
                 string targetpath = Path.Combine(
-                    locationtmp.Attribute("base").Value == "C1ShortCutsMenu" ? Misc.GetC1ShortCutMenuPath() :
-                locationtmp.Attribute("base").Value == "DeskTop" ? Environment.GetFolderPath(Environment.SpecialFolder.Desktop) : "", locationtmp.Attribute("dir").Value);
+                    location.Attribute("base").Value == "C1ShortCutsMenu" ? Misc.GetC1ShortCutMenuPath() :
+                location.Attribute("base").Value == "DeskTop" ? Environment.GetFolderPath(Environment.SpecialFolder.Desktop) : "", location.Attribute("dir").Value);
                 targetpath = Path.Combine(targetpath, shname);
                 try
                 {
