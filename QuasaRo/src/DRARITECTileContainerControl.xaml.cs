@@ -111,8 +111,6 @@ namespace QuasaRo
                     default:
                         break;
                 }
-
-                resaurce = null;
             }
            
         }
@@ -250,9 +248,6 @@ namespace QuasaRo
                     {
                         LogUpdater.UpdateLogFile("AddTile:" + prodDetail.Name + exTile.Message, "");
                     }
-                    resaurce = null;
-                    destPath = null;
-                    resaurceURL = null;
                 }
             }
             catch (Exception ex)

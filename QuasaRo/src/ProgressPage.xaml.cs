@@ -342,7 +342,6 @@ namespace QuasaRo
 
         private void UpdateProgress(object obj)
         {
-            int dotcount = 1;
             try
             {
             while (running)
@@ -379,8 +378,6 @@ namespace QuasaRo
                                 UninstallStatus.Text = UninstallStatus.Text + ".";
                             }
                             
-                            string dots = ".";
-
                             // A product node without a ProgressPanel attribute throws here. The
                             // catch below skips that messenger for this tick, and the remaining
                             // messengers are still processed.
@@ -415,17 +412,10 @@ namespace QuasaRo
                                                 if (text.Contains("."))
                                                 {
                                                     tiles.FirstOrDefault().prodProgressText.Text = messenger.Message;
-                                                    dotcount = 0;
-                                                    dots = ".";
                                                 }
                                                 else
                                                 {
                                                     tiles.FirstOrDefault().prodProgressText.Text = messenger.Message + "...";
-                                                    for (int dt = 0; dt < dotcount; dt++)
-                                                    {
-                                                        dots += ".";
-                                                    }
-                                                    dotcount++;
                                                 }
                                             }
                                             else

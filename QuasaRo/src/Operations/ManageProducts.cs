@@ -73,7 +73,7 @@ namespace QuasaRo.Operations
                     IsOlderVer = (new Version(registryDetail.DispVersion) > prodOlderVersion) && prodOlderVersion != (new Version("0.0.0.0")),
                     IsDownloaded = false,
                     IsUnInstall = prodOlderVersion == (new Version("0.0.0.0")),
-                    IsHide = (string.IsNullOrEmpty(XmlOperations.GetAnAttrValue(pdt, "isHide")) || XmlOperations.GetAnAttrValue(pdt, "isHide").ToLower() == "false") ? false : true
+                    IsHide = !(string.IsNullOrEmpty(XmlOperations.GetAnAttrValue(pdt, "isHide")) || XmlOperations.GetAnAttrValue(pdt, "isHide").ToLower() == "false")
                 });
             }
             GlobalProperties.HiddenProdList = products.Where(p => p.IsHide).ToList();
@@ -210,13 +210,11 @@ namespace QuasaRo.Operations
                 progress.Invoke(3F);
 
                 productDetail.IsDownloaded = true;
-                webOperations = null;
             }
             catch (Exception ex)
             {
                 LogUpdater.UpdateLogFile("downloadProducts:" + ex.Message, "");
                 productDetail.IsDownloaded = false;
-                webOperations = null;
 
                 throw ex;
             }

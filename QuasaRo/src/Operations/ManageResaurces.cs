@@ -73,16 +73,10 @@ namespace QuasaRo.Operations
                     }
 
                 }
-                webOperations = null;
-                commonResaurceDetail = null;
-
             }
             catch (Exception ex)
             {
                 LogUpdater.UpdateLogFile("GetAllResaurces:" + ex.Message, "");
-                webOperations = null;
-                commonResaurceDetail = null;
-
                 throw ex;
             }
         }
@@ -112,8 +106,6 @@ namespace QuasaRo.Operations
                     Application.Current.Shutdown();
                 }
             }
-
-            commonResaurceDetail = null;
         }
 
     }

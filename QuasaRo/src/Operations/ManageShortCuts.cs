@@ -13,7 +13,6 @@ namespace QuasaRo.Operations
     {
         public static ShortCutsDetail GetShortCutDetail()
         {
-            XElement scEle = XmlOperations.GetAllElementByName("ShortCuts").FirstOrDefault();
             XElement shrtCutElement = XmlOperations.GetAllElementByName("ShortCut").FirstOrDefault();
             XElement args = XmlOperations.GetChildElementsByName(shrtCutElement, "arg").FirstOrDefault();
 
