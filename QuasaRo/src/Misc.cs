@@ -3,7 +3,7 @@ using System;
 namespace QuasaRo
 {
     /// <summary>
-    /// Enum will tell you if the installation occuring is Install, Modify, Repair or Uninstall operation.
+    /// Enum will tell you if the installation occurring is Install, Modify, Repair or Uninstall operation.
     /// </summary>
     public enum InstallationType { Install, Modify, Repair, Uninstall };
 

@@ -99,7 +99,7 @@ namespace ThreadManager
             // samples; real values appear from the second tick on.
             cpuCounter.InstanceName = "_Total";  
 
-            //Set upthe timer 
+            //Set up the timer 
             threaderManageTimer.Interval = 100;
             threaderManageTimer.Tick += new EventHandler(threaderManageTimer_Tick);
             threaderManageTimer.Enabled = true;
@@ -113,7 +113,7 @@ namespace ThreadManager
         {
             try
             {
-                //start Checking the Perfroamnce Counters
+                //start Checking the Performance Counters
                 var cpuusage = getCurrentCpuUsage();
                 if (CpuUsage != cpuusage)
                 {
@@ -433,7 +433,7 @@ namespace ThreadManager
                 // processors 0 to 2; it overflows int at 31 or more.
                 th.ProcessorAffinity = (int)Math.Pow(2, cpusToUse) - 1; //this is the bitmask to run the thread on particular processor
 
-                //set the name of the managd thread
+                //set the name of the managed thread
                 if (threadname != "")
                 {
                     th.ManagedThread.Name = threadname;
@@ -472,7 +472,7 @@ namespace ThreadManager
             }
         }
          
-        //used by the manager for internal functionaity
+        //used by the manager for internal functionality
         public CustomThread RestartThread(CustomThread th)
         {
             try
@@ -656,7 +656,7 @@ namespace ThreadManager
                         }
                     }
                 }
-                //start threads that are created by user and not managaed by the manager
+                //start threads that are created by user and not managed by the manager
                 RunThreadsOfPriority(ThreadPriority.Highest);
                 RunThreadsOfPriority(ThreadPriority.AboveNormal);
                 RunThreadsOfPriority(ThreadPriority.Normal);
@@ -708,7 +708,7 @@ namespace ThreadManager
                     {
                         th.SharedData.ThreadException = null;
                         th.SharedData.Progress = 0;
-                        th.SharedData.MemoryAvailable = 0; //seeingthe memory availablity after a thread is created. 
+                        th.SharedData.MemoryAvailable = 0; //seeing the memory availability after a thread is created. 
                         th.SharedData.WaitHandle.Set();
                         th.Start();
                         // Counted locally because the new thread may not report IsAlive yet when
@@ -766,7 +766,7 @@ namespace ThreadManager
                 th.ProcessorAffinity = (int)Math.Pow(2, cpusToUse) - 1; //this is the bitmask to run the thread on particular processor
 
 
-                //set the name of the managd thread
+                //set the name of the managed thread
                 if (threadname != "")
                 {
                     th.ManagedThread.Name = threadname;

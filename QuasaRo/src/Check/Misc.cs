@@ -36,7 +36,7 @@ namespace QuasaRo.Check
         }
        
         /// <summary>
-        /// Gets the i f SLV5
+        /// Gets the Silverlight 5 SDK version
         /// </summary>
         public static string GetIfSlv5()
         {
@@ -156,7 +156,7 @@ namespace QuasaRo.Check
         }
 
         /// <summary>
-        /// Gets muy WinDir path
+        /// Gets the WinDir path
         /// </summary>
         public static string GetWinDirPath()
         {

@@ -94,7 +94,7 @@ namespace QuasaRo.Containers
             set;
         }
         /// <summary>
-        /// This property holds if the unzippinng has been completed for this file.
+        /// This property holds if the unzipping has been completed for this file.
         /// </summary>
         public Boolean Completed
         {
@@ -112,7 +112,7 @@ namespace QuasaRo.Containers
     }
 
     /// <summary>
-    /// This class is used to hold the unstallation information
+    /// This class is used to hold the uninstallation information
     /// </summary>
     public class UninstallContainer
     {

@@ -69,7 +69,7 @@ namespace QuasaRo.Operations
                 var lnk = t.InvokeMember("CreateShortcut", BindingFlags.InvokeMethod, null, shell, new object[] { Path.Combine(shortcutPath, shortcutName + ".lnk") });
                 try
                 {
-                    //set the target of the hortcut
+                    //set the target of the shortcut
                     t.InvokeMember("TargetPath", BindingFlags.SetProperty, null, lnk, new object[] { targetFileLocation });
                     if (!string.IsNullOrEmpty(args))
                     {
